@@ -12,17 +12,17 @@ namespace init1
         static void Init_Event()
         {
             // Initialize a new instance of the ttr device object.
-            Dormelia.ttr ttr_object = new Dormelia.ttr();
+            Dormelia.SensorDevice ttr_object = new Dormelia.SensorDevice();
             // Initialize a new instance of the DeviceConfig object.
-            Dormelia.ttr.DeviceConfig config = new Dormelia.ttr.DeviceConfig();
+            Dormelia.SensorDevice.DeviceConfig config = new Dormelia.SensorDevice.DeviceConfig();
 
             config.SetModeEnable(false, true, 0);
             config.Accel_Range = 0;
             config.Remote_Start = false;
             config.Delayed_Start = 0;
             config.Notes = "Mission ID Notes";
-            config.ER_Set_Trigger_Start = Dormelia.ttr.DeviceConfig.ER_Trigger_Start.current;// [current,preset,withMode,edgeMode]
-            config.ER_Set_Trigger_Stop = Dormelia.ttr.DeviceConfig.ER_Trigger_Stop.manual;// [manual,byMode,byRange,byDelay,byTimer]
+            config.ER_Set_Trigger_Start = Dormelia.SensorDevice.DeviceConfig.ER_Trigger_Start.Immediate;// [Button,Motion,Immediate]
+            config.ER_Set_Trigger_Stop = Dormelia.SensorDevice.DeviceConfig.ER_Trigger_Stop.Button;// [Button,Time,Continuous]
             config.ER_Set_PreTrig_Time = 0;
             config.ER_Set_LED_Status = false;
 

@@ -21,7 +21,7 @@ namespace nac1
 			//
 			// Before you can talk with the TTR you must instantiate a ttr object
 			//
-			ttr ttr = new ttr();
+			SensorDevice ttr = new SensorDevice();
 
 			try {
 				// The ttr object inherits from ttrbase
@@ -39,14 +39,14 @@ namespace nac1
 		// This function demonstrates how to query a device for its capabilities
 		static void list_device_capabilities()
 		{
-			ttr ttr = new ttr();
+			SensorDevice ttr = new SensorDevice();
 
 			try {
 				// In order to talk to the device it must be connected first
 				ttr.Connect();
 
 				// Query the device for its capabilities
-				ttr.DeviceCaps dcaps = ttr.GetDeviceCaps();
+				SensorDevice.DeviceCaps dcaps = ttr.GetDeviceCaps();
 				Console.WriteLine("DeviceCaps: \n{0}", dcaps.ToString());
 
 				// The function AccelRanges returns a list of acceleration
@@ -71,7 +71,7 @@ namespace nac1
 
 		static void simple_stream()
 		{
-			ttr ttr = new ttr();
+			SensorDevice ttr = new SensorDevice();
 
 			try {
 				ttr.Connect();
@@ -104,7 +104,7 @@ namespace nac1
 				// TTR_Exception breaks out of it.
 				while (true) {
 					int missed;
-					List<ttr.RawDataRecord> data = ttr.GetSamples(out missed);
+					List<SensorDevice.RawDataRecord> data = ttr.GetSamples(out missed);
 					// An empty batch prints nothing and the loop polls again at once, with no
 					// delay between calls.
 					if (data.Count > 0) {

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 using Dormelia;
 
+namespace Dormelia
+{
 public partial class SensorDevice : sdcomm
 {
 
@@ -1156,4 +1158,5 @@ public partial class SensorDevice : sdcomm
 	}
 
 	#endregion
+}
 }

@@ -5,6 +5,8 @@ using Dormelia;
 
 #region Transport Device TTR
 
+namespace Dormelia
+{
 public partial class SensorDevice : Dormelia.sdcomm
 {
 	#region Structure
@@ -666,3 +668,4 @@ public partial class SensorDevice : Dormelia.sdcomm
 
 }
 #endregion
+}

@@ -3,6 +3,8 @@ using System.Text;
 using System.Collections.Generic;
 
 
+namespace Dormelia
+{
 public partial class SensorDevice : sdcomm
 {
 
@@ -1393,4 +1395,5 @@ public partial class SensorDevice : sdcomm
 
 
 
+}
 }

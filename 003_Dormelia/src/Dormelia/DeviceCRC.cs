@@ -74,7 +74,7 @@ namespace Dormelia
                 // Needs at least 11 bytes from idx onward, otherwise it throws before any flag
                 // changes.
                 if (data.Length - idx - 11 < 0)
-                    throw new ttrbase.TTR_Exception("ParseDeviceStatus: Invalid Parameter data length", (int)Exit.Invalid_Parameter);
+                    throw new ttrbase.TTR_Exception("ParseDeviceStatus: Invalid Parameter data length", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
                 this.cal_crc = ttrbase.ExtractBoolU8(data, idx);
                 this.devinfo_crc = ttrbase.ExtractBoolU8(data, idx + 1);
                 this.config_crc = ttrbase.ExtractBoolU8(data, idx + 2);

@@ -253,7 +253,7 @@ namespace Dormelia
                 // the object unchanged.
                 int version = br.ReadUInt16();  //version
                 if (version != 0)
-                    throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", (int)Exit.Function_Error);
+                    throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", 12);
                 // Reads a fixed 4839 bytes. This count must match what CreateDeviceCal produces,
                 // or the valid flag is read from the wrong byte.
                 this.ParseDeviceCal(br.ReadBytes(4839));
@@ -272,7 +272,7 @@ namespace Dormelia
                 // Throws when count bytes are not available from idx onward, before Data is
                 // replaced.
                 if (data.Length - idx - count < 0)
-                    throw new ttrbase.TTR_Exception("StoreData: Invalid Parameter data length", (int)Exit.Invalid_Parameter);
+                    throw new ttrbase.TTR_Exception("StoreData: Invalid Parameter data length", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
                 //Store a copy of the data               
                 this.Data = new byte[count];
                 // The copy is kept even when the CRC check fails, so Data can hold a block that

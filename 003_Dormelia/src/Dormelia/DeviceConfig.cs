@@ -169,13 +169,13 @@ namespace Dormelia
                 // Epoch goes out as a u16 in hundredths, so 1 to 655.35 is the range that fits. A
                 // value of 655.35 encodes as 65535.
                 if (this.Epoch < 1 || this.Epoch > 655.35)
-                    throw new ttrbase.TTR_Exception("SetConfig: invalid Epoch", (int)Exit.Invalid_Parameter);
+                    throw new ttrbase.TTR_Exception("SetConfig: invalid Epoch", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
                 dc_cmd.add_u16((ushort)Math.Round(this.Epoch * 100.0));
                 // Only Epoch and Accel_Range are range-checked. Every other value is cast straight
                 // to its field width, so an out-of-range setting wraps or truncates without an
                 // error.
                 if (this.Accel_Range < 0 || this.Accel_Range > 3)
-                    throw new ttrbase.TTR_Exception("SetConfig: invalid Accel_Range", (int)Exit.Invalid_Parameter);
+                    throw new ttrbase.TTR_Exception("SetConfig: invalid Accel_Range", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
                 dc_cmd.add_u8((byte)this.Accel_Range);
                 dc_cmd.add_u16((ushort)this.Data_Flash_Start_Page);
                 dc_cmd.add_u16((ushort)this.Data_Flash_Max_Pages);

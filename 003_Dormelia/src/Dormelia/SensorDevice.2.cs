@@ -26,7 +26,7 @@ namespace Dormelia
 			CmdData = new byte[0];
 
 			// send the command
-			ExecuteFunction((byte)CMD.GET_CURRENT_SAMPLE, CmdData, ref RespData);
+			ExecuteFunction(CMD_CURRENT_SAMPLE, CmdData, ref RespData);
 			hexprint(2, "GetSamples", RespData);
 
 			// process the response
@@ -58,7 +58,7 @@ namespace Dormelia
 				CmdData[0] = 0;
 
 			// send the command
-			ExecuteFunction((byte)CMD.SAMPLE_STREAMING_ENABLE, CmdData, ref RespData);
+			ExecuteFunction(CMD_STREAMING_ENABLE, CmdData, ref RespData);
 			hexprint(2, "SampleStreamingEnable", RespData);
 
 			// process the response
@@ -87,7 +87,7 @@ namespace Dormelia
 				CmdData[0] = 0;
 
 			// send the command
-			ExecuteFunction((byte)CMD.SIMULATESAMPLES_ENABLE, CmdData, ref RespData);
+			ExecuteFunction(CMD_SIMULATE_SAMPLES_ENABLE, CmdData, ref RespData);
 			hexprint(2, "SimulateSamplesEnable", RespData);
 
 			// process the response
@@ -109,7 +109,7 @@ namespace Dormelia
 			CmdData = new byte[0];
 
 			// send the command
-			ExecuteFunction((byte)CMD.GETSIMULATESAMPLES_ENABLE, CmdData, ref RespData);
+			ExecuteFunction(CMD_GET_SIMULATE_SAMPLES_ENABLE, CmdData, ref RespData);
 			hexprint(2, "GetSimulateSamplesEnable", RespData);
 
 			// process the response
@@ -155,7 +155,7 @@ namespace Dormelia
 			}
 
 			// send the command
-			ExecuteFunction((byte)CMD.SIMULATESAMPLES, CmdData.ToArray(), ref RespData);
+			ExecuteFunction(CMD_SIMULATE_SAMPLES, CmdData.ToArray(), ref RespData);
 			hexprint(2, "SimulateSamples", RespData);
 
 			// process the response
@@ -195,7 +195,7 @@ namespace Dormelia
 			CmdData[2] = (byte)(Counts & 0xFF);
 
 			// send the command
-			ExecuteFunction((byte)CMD.SIMULATETEMP, CmdData, ref RespData);
+			ExecuteFunction(CMD_SIMULATE_TEMPERATURE, CmdData, ref RespData);
 			hexprint(2, "SimulateTemperature", RespData);
 
 			// process the response
@@ -217,7 +217,7 @@ namespace Dormelia
 			CmdData = new byte[0];
 
 			// send the command
-			ExecuteFunction((byte)CMD.GETSIMULATETEMP, CmdData, ref RespData);
+			ExecuteFunction(CMD_GET_SIMULATE_TEMPERATURE, CmdData, ref RespData);
 			hexprint(2, "GetSimulateTemperature", RespData);
 
 			// process the response
@@ -249,7 +249,7 @@ namespace Dormelia
 			CmdData = new byte[0];
 
 			// send the command
-			ExecuteFunction((byte)CMD.GET_FRONT_END, CmdData, ref RespData);
+			ExecuteFunction(CMD_SAMPLE_FRONT_END, CmdData, ref RespData);
 			hexprint(2, "GetSampleFrontEnd", RespData);
 
 			// process the response
@@ -278,7 +278,7 @@ namespace Dormelia
 			CmdData = new byte[0];
 
 			// send the command
-			ExecuteFunction((byte)CMD.GETSETUP_SAMPLE_BUFFER_INFO, CmdData, ref RespData);
+			ExecuteFunction(CMD_SAMPLE_BUFFER_INFO, CmdData, ref RespData);
 			hexprint(2, "GetSampleBufferInfo", RespData);
 
 			// process the response
@@ -324,7 +324,7 @@ namespace Dormelia
 				throw new TTR_Exception("GetVBat: Device not connected", 13);
 
 			// send the command
-			ExecuteFunction((byte)CMD.GET_VBAT, new byte[0], ref RespData);
+			ExecuteFunction(CMD_VBAT, new byte[0], ref RespData);
 			hexprint(2, "GetVBat", RespData);
 
 			// process the response
@@ -373,7 +373,7 @@ namespace Dormelia
 			CmdData = new byte[0];
 
 			// send the command
-			ExecuteFunction((byte)CMD.GET_ALERTS, CmdData, ref RespData);
+			ExecuteFunction(CMD_ALERT, CmdData, ref RespData);
 			hexprint(2, "GetAlerts", RespData);
 
 			// process the response
@@ -406,7 +406,7 @@ namespace Dormelia
 			CmdData[0] = 0;
 
 			// send the command
-			ExecuteFunction((byte)CMD.LOCK_UNLOCK_DEVICE, CmdData, ref RespData);
+			ExecuteFunction(CMD_PASSWORD, CmdData, ref RespData);
 			hexprint(2, "GetLockStatus", RespData);
 
 			// process the response
@@ -432,7 +432,7 @@ namespace Dormelia
 			CmdData[0] = 2;
 
 			// send the command
-			ExecuteFunction((byte)CMD.LOCK_UNLOCK_DEVICE, CmdData, ref RespData);
+			ExecuteFunction(CMD_PASSWORD, CmdData, ref RespData);
 			hexprint(2, "LockDevice", RespData);
 
 			// process the response
@@ -472,7 +472,7 @@ namespace Dormelia
 			enc.GetBytes(password, 0, numchar, CmdData, 1);
 
 			// send the command
-			ExecuteFunction((byte)CMD.LOCK_UNLOCK_DEVICE, CmdData, ref RespData);
+			ExecuteFunction(CMD_PASSWORD, CmdData, ref RespData);
 			hexprint(2, "UnlockDevice", RespData);
 
 			// process the response
@@ -504,7 +504,7 @@ namespace Dormelia
 			DeviceCache.flush();
 
 			// send the command
-			ExecuteFunction((byte)CMD.ERASE_DATA, CmdData, ref RespData);
+			ExecuteFunction(CMD_ERASE_DATA, CmdData, ref RespData);
 			hexprint(2, "EraseData", RespData);
 
 			// process the response

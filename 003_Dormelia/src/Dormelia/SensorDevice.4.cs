@@ -292,16 +292,16 @@ namespace Dormelia
 			public bool VM_Average					{ get { return ((PrimaryAlerts & ALERT1_VM_AVERAGE)!=0);}		set { if (value == true) PrimaryAlerts |= ALERT1_VM_AVERAGE; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_VM_AVERAGE)); }}
 			public bool VM_ThresholdCount			{ get { return ((SecondaryAlerts & ALERT2_VM_TC)!=0);}				set { if (value == true) SecondaryAlerts |= ALERT2_VM_TC; else SecondaryAlerts &= unchecked((ushort)(~ALERT2_VM_TC)); }}
 			public bool Orientation					{ get { return ((PrimaryAlerts & ALERT1_ORIENTATION)!=0);}		set { if (value == true) PrimaryAlerts |= ALERT1_ORIENTATION; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_ORIENTATION)); }}
-			public bool Temperature_Low				{ get { return ((PrimaryAlerts & ALERT1_TEMPERATURE_LOW)!=0);}	set { if (value == true) PrimaryAlerts |= ALERT1_TEMPERATURE_LOW; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_TEMPERATURE_LOW)); }}
-			public bool Temperature_High			{ get { return ((PrimaryAlerts & ALERT1_TEMPERATURE_HIGH)!=0);}	set { if (value == true) PrimaryAlerts |= ALERT1_TEMPERATURE_HIGH; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_TEMPERATURE_HIGH)); }}
-			public bool Near_ZeroG					{ get { return ((PrimaryAlerts & ALERT1_NEAR_ZERO_G)!=0);}		set { if (value == true) PrimaryAlerts |= ALERT1_NEAR_ZERO_G; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_NEAR_ZERO_G)); }}
-			public bool Peak_Width					{ get { return ((PrimaryAlerts & ALERT1_PEAK_WIDTH)!=0);}			set { if (value == true) PrimaryAlerts |= ALERT1_PEAK_WIDTH; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_PEAK_WIDTH)); }}
+			public bool Temperature_Low				{ get { return ((PrimaryAlerts & ALERT1_TEMP_LOW)!=0);}	set { if (value == true) PrimaryAlerts |= ALERT1_TEMP_LOW; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_TEMP_LOW)); }}
+			public bool Temperature_High			{ get { return ((PrimaryAlerts & ALERT1_TEMP_HIGH)!=0);}	set { if (value == true) PrimaryAlerts |= ALERT1_TEMP_HIGH; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_TEMP_HIGH)); }}
+			public bool Near_ZeroG					{ get { return ((PrimaryAlerts & ALERT1_NZG)!=0);}		set { if (value == true) PrimaryAlerts |= ALERT1_NZG; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_NZG)); }}
+			public bool Peak_Width					{ get { return ((PrimaryAlerts & ALERT1_PW)!=0);}			set { if (value == true) PrimaryAlerts |= ALERT1_PW; else PrimaryAlerts &= unchecked((ushort)(~ALERT1_PW)); }}
 			/// <summary>
 			/// These flags are kept in Alerts_Global, apart from the per-measurement alert words.
 			/// </summary>
-			public bool Full_Data					{ get { return ((Alerts_Global & GLOBAL_FULL_DATA)!=0);}	set { if (value == true) Alerts_Global |= GLOBAL_FULL_DATA; else Alerts_Global &= unchecked((ushort)(~GLOBAL_FULL_DATA)); }}
-			public bool Full_Event					{ get { return ((Alerts_Global & GLOBAL_FULL_EVENT)!=0);}	set { if (value == true) Alerts_Global |= GLOBAL_FULL_EVENT; else Alerts_Global &= unchecked((ushort)(~GLOBAL_FULL_EVENT)); }}
-			public bool Power_Cycle					{ get { return ((Alerts_Global & GLOBAL_POWER_CYCLE)!=0);}	set { if (value == true) Alerts_Global |= GLOBAL_POWER_CYCLE; else Alerts_Global &= unchecked((ushort)(~GLOBAL_POWER_CYCLE)); }}
+			public bool Full_Data					{ get { return ((Alerts_Global & GALERT1_FULL_DATA)!=0);}	set { if (value == true) Alerts_Global |= GALERT1_FULL_DATA; else Alerts_Global &= unchecked((ushort)(~GALERT1_FULL_DATA)); }}
+			public bool Full_Event					{ get { return ((Alerts_Global & GALERT1_FULL_EVENT)!=0);}	set { if (value == true) Alerts_Global |= GALERT1_FULL_EVENT; else Alerts_Global &= unchecked((ushort)(~GALERT1_FULL_EVENT)); }}
+			public bool Power_Cycle					{ get { return ((Alerts_Global & GALERT1_POWER)!=0);}	set { if (value == true) Alerts_Global |= GALERT1_POWER; else Alerts_Global &= unchecked((ushort)(~GALERT1_POWER)); }}
 			#endregion
 
 			#region Member Variables / Classes / Arrays

@@ -58,6 +58,8 @@ namespace Dormelia {
         const byte CMD_FLASH_TEST = 0x4D;
         const byte CMD_SPI_TEST = 0x4E;
         const byte CMD_FLASH_CONFIG = 0x4F;
+
+        const int KERNEL_DEBUG_LEVEL_2 = 2;
         
         const UInt16 FRAM_CONFIG_BASE = 0x0000;
         const UInt16 FRAM_INITTIME_BASE = 0x0400;
@@ -156,7 +158,7 @@ namespace Dormelia {
                 if (LockDevice()) {
                     if (!UnlockDevice(Password)) {
                         Disconnect();
-                        throw new ttrbase.TTR_Exception("Device Locked, unlock with proper password", ttrbase.TTR_Exception.ERROR_DEVICE_LOCKED);
+                        throw new ttrbase.TTR_Exception("Device Locked, unlock with proper password", ttrbase.TTR_Exception.ERR_LOCKED);
                     }
                 }
             }
@@ -288,11 +290,11 @@ namespace Dormelia {
         public int GetTBR(ref int dco, ref int rsel) {
 	    	byte[] response = new byte[0];
 
-	    	if(!connected) throw new ttrbase.TTR_Exception("GetTBR: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+	    	if(!connected) throw new ttrbase.TTR_Exception("GetTBR: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 	    	ExecuteFunction(CMD_TBR, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "GetTBR", response);
-            if (response.Length != 4) throw new ttrbase.TTR_Exception("GetTBR: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 4) throw new ttrbase.TTR_Exception("GetTBR: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
 			dco = response[2];
 			rsel = response[3];
@@ -303,11 +305,11 @@ namespace Dormelia {
 		public int GetFreeRAM() {
 			byte[] response = new byte[0];
 
-            if (!connected) throw new ttrbase.TTR_Exception("GetFreeRAM: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("GetFreeRAM: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             ExecuteFunction(	CMD_FREE_RAM, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "GetFreeRAM", response);
-            if (response.Length != 2) throw new ttrbase.TTR_Exception("GetFreeRAM: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 2) throw new ttrbase.TTR_Exception("GetFreeRAM: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
 			return (response[0]<<8) + response[1];
 		}
@@ -327,11 +329,11 @@ namespace Dormelia {
             byte[] response = new byte[0];
             int verify_n;
 
-            if(!connected) throw new ttrbase.TTR_Exception("GetCodeCRC: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if(!connected) throw new ttrbase.TTR_Exception("GetCodeCRC: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             ExecuteFunction(CMD_CODE_CRC, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "GetCodeCRC", response);
-            if (response.Length != 3) throw new ttrbase.TTR_Exception("GetCodeCRC: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 3) throw new ttrbase.TTR_Exception("GetCodeCRC: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
             
             if (response[2] == 0) verify_n = 0; else verify_n = 1;
             verify = verify_n != 0;
@@ -345,7 +347,7 @@ namespace Dormelia {
             byte[] response = new byte[0];
             byte[] data = new byte[6];
 
-	    	if(!connected) throw new ttrbase.TTR_Exception("SetLED: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+	    	if(!connected) throw new ttrbase.TTR_Exception("SetLED: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = (byte)(command&0xFF);
             data[1] = (byte)(priority&0xFF);
@@ -356,21 +358,21 @@ namespace Dormelia {
             ExecuteFunction(CMD_LED, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "SetLED", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("SetLED: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("SetLED: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
         public byte[] GetPagebuffer(bool event_data) {
             byte[] response = new byte[0];
             byte[] data = new byte[1];
 
-	    	if(!connected) throw new ttrbase.TTR_Exception("GetPagebuffer: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+	    	if(!connected) throw new ttrbase.TTR_Exception("GetPagebuffer: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = (byte)(( event_data) ? 0x01 : 0x00);
             ExecuteFunction(CMD_PAGE_BUFFER, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "GetPagebuffer", response);
             // One page buffer is always 264 bytes, the same as a flash page.
-            if (response.Length != 264) throw new ttrbase.TTR_Exception("GetPagebuffer: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 264) throw new ttrbase.TTR_Exception("GetPagebuffer: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             return response;
         }
@@ -380,11 +382,11 @@ namespace Dormelia {
 			byte[] data = new byte[0];
             MonitorStatus ms = new MonitorStatus();
 
-            if (!connected) throw new ttrbase.TTR_Exception("GetMonitorStatus: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("GetMonitorStatus: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             ExecuteFunction(	CMD_MONITOR_STATUS, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "GetMonitorStatus", response);
-            if (response.Length != 18) throw new ttrbase.TTR_Exception("GetMonitorStatus: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 18) throw new ttrbase.TTR_Exception("GetMonitorStatus: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             ms.ParseMonitorStatus(response);
 
@@ -396,11 +398,11 @@ namespace Dormelia {
 			byte[] data = new byte[0];
             DeviceStatus ds = new DeviceStatus();
 
-            if (!connected) throw new ttrbase.TTR_Exception("GetDeviceStatus: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("GetDeviceStatus: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             ExecuteFunction(	CMD_DEVICE_STATUS, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "GetDeviceStatus", response);
-            if (response.Length != 9) throw new ttrbase.TTR_Exception("GetDeviceStatus: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 9) throw new ttrbase.TTR_Exception("GetDeviceStatus: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             ds.ParseDeviceStatus(response);
 
@@ -412,7 +414,7 @@ namespace Dormelia {
 			byte[] data = new byte[1];
             MeasurementData md = new MeasurementData();
 
-            if (!connected) throw new ttrbase.TTR_Exception("GetMeasurementData: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("GetMeasurementData: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = (byte)(meas&0xFF);
             ExecuteFunction(	CMD_MEASUREMENT_DATA, data, ref response);
@@ -420,7 +422,7 @@ namespace Dormelia {
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "GetMeasurementData", response);
             // The expected length depends on meas, so an unknown meas fails on length rather than
             // on parsing.
-            if (response.Length != md.MeasurementLength(meas)) throw new ttrbase.TTR_Exception("GetMeasurementData: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != md.MeasurementLength(meas)) throw new ttrbase.TTR_Exception("GetMeasurementData: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             md.ParseMeasurementData(meas, response);
 
@@ -431,24 +433,24 @@ namespace Dormelia {
 			byte[] data = new byte[1];
 			byte[] response = new byte[0];
 
-	    	if(!connected) throw new ttrbase.TTR_Exception("SingleStepEnable: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+	    	if(!connected) throw new ttrbase.TTR_Exception("SingleStepEnable: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = (en) ? (byte)0x01 : (byte)0x00 ;
             ExecuteFunction(CMD_SINGLE_STEP_ENABLE, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "SingleStepEnable", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("SingleStepEnable: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("SingleStepEnable: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
         public bool GetSingleStepEnabled() {
             byte[] response = new byte[0];
             byte[] data = new byte[0];
 
-            if (!connected) throw new ttrbase.TTR_Exception("GetSingleStepEnabled: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("GetSingleStepEnabled: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             ExecuteFunction(CMD_GET_SINGLE_STEP_ENABLE, data, ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "GetSingleStepEnabled", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("GetSingleStepEnabled: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("GetSingleStepEnabled: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             return ttrbase.ExtractBoolU8(response, 0);
         }
@@ -461,13 +463,13 @@ namespace Dormelia {
 			byte[] data = new byte[1];
 			byte[] response = new byte[0];
 
-	    	if(!connected) throw new ttrbase.TTR_Exception("SingleStepResetEpoch: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+	    	if(!connected) throw new ttrbase.TTR_Exception("SingleStepResetEpoch: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = (force) ? (byte)0x01 : (byte)0x00 ;
             ExecuteFunction(CMD_SINGLE_STEP_RESET_EPOCH, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "SingleStepResetEpoch", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("SingleStepResetEpoch: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("SingleStepResetEpoch: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
 		/// <summary>
@@ -478,7 +480,7 @@ namespace Dormelia {
 			byte[] response = new byte[0];
 			byte[] data = new byte[6];
 
-	    	if(!connected) throw new ttrbase.TTR_Exception("SetFilterLP: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+	    	if(!connected) throw new ttrbase.TTR_Exception("SetFilterLP: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = (byte)((alpha>>8)&0xFF);
             data[1] = (byte)((alpha)&0xFF);
@@ -489,7 +491,7 @@ namespace Dormelia {
             ExecuteFunction(CMD_FILT_LP, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "SetFilterLP", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("SetFilterLP: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("SetFilterLP: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
 		/// <summary>
@@ -536,19 +538,19 @@ namespace Dormelia {
             // in protection toggling.
             byte[] data = { 0 };
 
-            if( !connected ) throw new ttrbase.TTR_Exception("Flash_Erase: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if( !connected ) throw new ttrbase.TTR_Exception("Flash_Erase: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
 			ExecuteFunction( CMD_FLASH_ERASE, data, ref response);
 
 			hexprint( KERNEL_DEBUG_LEVEL_2, "Flash_Erase", response);
-			if( response.Length !=0 ) throw new ttrbase.TTR_Exception("Flash_Erase: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+			if( response.Length !=0 ) throw new ttrbase.TTR_Exception("Flash_Erase: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 		}
 
 		public void Flash_EraseAll() {
 			byte[] response = new byte[0];
 			byte[] data = { 1 };
 
-	    	if(!connected) throw new ttrbase.TTR_Exception("Flash_EraseAll: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+	    	if(!connected) throw new ttrbase.TTR_Exception("Flash_EraseAll: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 	    	
             // A full erase runs with write protection lifted and then restores it. If
             // ExecuteFunction throws, protection is left off. The response is checked only after
@@ -558,14 +560,14 @@ namespace Dormelia {
 	        Flash_Protect(true);
 	    	
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "Flash_EraseAll", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("Flash_EraseAll: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("Flash_EraseAll: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
     	}
     	
 		public bool Flash_IsPageBlank(int page) {
 			byte[] response = new byte[0];
 			byte[] data = new byte[2];
 
-	    	if(!connected) throw new ttrbase.TTR_Exception("Flash_IsPageBlank: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+	    	if(!connected) throw new ttrbase.TTR_Exception("Flash_IsPageBlank: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = (byte)((page>>8)&0xFF);
             data[1] = (byte)((page)&0xFF);
@@ -573,7 +575,7 @@ namespace Dormelia {
 	    	ExecuteFunction(CMD_FLASH_IS_PAGE_BLANK, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "Flash_PageBlank", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("Flash_PageBlank: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("Flash_PageBlank: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             return (response[0]!=0) ? true : false;			
 		}
@@ -584,7 +586,7 @@ namespace Dormelia {
             // passed as given and its length is not checked here.
             byte[] sent = new byte[data.Length + 2];
 
-	    	if(!connected) throw new ttrbase.TTR_Exception("Flash_Write: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+	    	if(!connected) throw new ttrbase.TTR_Exception("Flash_Write: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             sent[0] = (byte)((page >> 8) & 0xFF);
             sent[1] = (byte)((page) & 0xFF);
@@ -593,16 +595,16 @@ namespace Dormelia {
 	    	ExecuteFunction(CMD_FLASH_WRITE, sent, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "Flash_Write", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("Flash_Write: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("Flash_Write: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
             // The device reports 1 when it has read the page back and it matches. Any other value
             // is a verify failure.
-            if (response[0] != 1) throw new ttrbase.TTR_Exception("Flash_Write: Write Verify Failed", ttrbase.TTR_Exception.ERROR_HARDWARE_WRITE_VERIFY);
+            if (response[0] != 1) throw new ttrbase.TTR_Exception("Flash_Write: Write Verify Failed", ttrbase.TTR_Exception.ERR_VERIFYFAILED);
 		}
 
         public void Memory_Read(int address, int count, ref byte[] data) {
             byte[] send = new byte[4];
 
-            if (!connected) throw new ttrbase.TTR_Exception("Memory_Read: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("Memory_Read: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             // Only 16 bits of the address and count are sent. Higher bits are dropped.
             send[0] = (byte)((address >> 8) & 0xFF);
@@ -613,14 +615,14 @@ namespace Dormelia {
             ExecuteFunction(CMD_MEMORY_READ, send, ref data);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "Memory_Read", data);
-            if (data.Length!=count) throw new ttrbase.TTR_Exception("Memory_Read: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (data.Length!=count) throw new ttrbase.TTR_Exception("Memory_Read: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
         public void Flash_Read_Address(int address, int count, ref byte[] data)
         {
             byte[] send = new byte[6];
 
-            if (!connected) throw new ttrbase.TTR_Exception("Flash_Read_Address: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("Flash_Read_Address: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             // The flash address goes out as 32 bits big-endian, the count as 16 bits. A count
             // above 65535 is truncated on the wire, and the length check then fails.
@@ -634,7 +636,7 @@ namespace Dormelia {
             ExecuteFunction(CMD_FLASH_READ, send, ref data);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "Flash_Read", data);
-            if (data.Length!=count) throw new ttrbase.TTR_Exception("Flash_Read: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (data.Length!=count) throw new ttrbase.TTR_Exception("Flash_Read: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
 		/// <summary>
@@ -649,25 +651,25 @@ namespace Dormelia {
 			byte[] response = new byte[0];
 			byte[] data = new byte[1];
 
-			if(!connected) throw new ttrbase.TTR_Exception("Flash_Protect: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+			if(!connected) throw new ttrbase.TTR_Exception("Flash_Protect: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = (byte)((protect) ? 0x01 : 0x00);
 
 	    	ExecuteFunction(CMD_FLASH_WRITE_PROTECT, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "Flash_Protect", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("Flash_Protect: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("Flash_Protect: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 		}
 
         public Flash_Test_Result Flash_Test() {
             byte[] data = new byte[0];
             byte[] response = new byte[0];
-            if (!connected) throw new ttrbase.TTR_Exception("Flash_Test: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("Flash_Test: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             ExecuteFunction(CMD_FLASH_TEST, data, ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "Flash_Test", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("Flash_Test: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("Flash_Test: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
             return (Flash_Test_Result)response[0];
         }
 
@@ -675,14 +677,14 @@ namespace Dormelia {
 			byte[] response = new byte[0];
 			byte[] out_data = new byte[1];
 
-			if(!connected) throw new ttrbase.TTR_Exception("SPI_Test: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+			if(!connected) throw new ttrbase.TTR_Exception("SPI_Test: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             out_data[0] = data;
 
 	    	ExecuteFunction(CMD_SPI_TEST, out_data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "SPI_Test", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("SPI_Test: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("SPI_Test: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             // The device echoes the byte back over SPI. A mismatch returns false.
             return (response[0]==data) ? true : false;			
@@ -692,20 +694,20 @@ namespace Dormelia {
 			byte[] response = new byte[0];
 			byte[] data = new byte[1];
 
-			if(!connected) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+			if(!connected) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = 1;
 
 	    	ExecuteFunction(CMD_FLASH_CONFIG, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "FLASH_ConfigSectorProtection", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             // Codes: 0 is success, 1 is an unsupported flash chip, 2 is a verify failure. Anything
             // else is treated as unknown.
-            if (response[0] == 2) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Verify Failed", ttrbase.TTR_Exception.ERROR_HARDWARE_WRITE_VERIFY);
+            if (response[0] == 2) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Verify Failed", ttrbase.TTR_Exception.ERR_VERIFYFAILED);
             if (response[0] == 1) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Unsupported Flash Device", 17);
-            if (response[0] != 0) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Unknown Error", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response[0] != 0) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Unknown Error", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 		}
 
         /// <summary>
@@ -716,18 +718,18 @@ namespace Dormelia {
 			byte[] response = new byte[0];
 			byte[] data = new byte[1];
 
-			if(!connected) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+			if(!connected) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = 0;
 
 	    	ExecuteFunction(CMD_FLASH_CONFIG, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "FLASH_VerifySectorProtection", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             if (response[0] == 2) return false;
             if (response[0] == 1) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Unsupported Flash Device", 17);
-            if (response[0] != 0) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Unknown Error", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response[0] != 0) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Unknown Error", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             return true;
 		}
@@ -736,58 +738,58 @@ namespace Dormelia {
             byte[] response = new byte[0];
             byte[] data = new byte[0];
 
-            if (!connected) throw new ttrbase.TTR_Exception("SoftwareTrigger: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("SoftwareTrigger: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             ExecuteFunction(CMD_SOFTWARE_START, data, ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "SoftwareTrigger", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("SoftwareTrigger: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("SoftwareTrigger: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 		}
 
 		public void Fram_Erase() {
 			byte[] response = new byte[0];
 			byte[] data = new byte[1];
 
-			if(!connected) throw new ttrbase.TTR_Exception("Fram_Erase: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+			if(!connected) throw new ttrbase.TTR_Exception("Fram_Erase: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             data[0] = 0;
 	    	ExecuteFunction(CMD_FRAM_ERASE, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "Fram_Erase", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("Fram_Erase: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("Fram_Erase: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 		}
 		public void Fram_EraseAll() {
 			byte[] response = new byte[0];
 			byte[] data = new byte[1];
 
-			if(!connected) throw new ttrbase.TTR_Exception("Fram_EraseAll: Device not connected",ttrbase.TTR_Exception.ERROR_INVALID_USE);
+			if(!connected) throw new ttrbase.TTR_Exception("Fram_EraseAll: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             data[0] = 1;
 	    	ExecuteFunction(CMD_FRAM_ERASE, data, ref response);
 
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "Fram_EraseAll", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("Fram_EraseAll: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("Fram_EraseAll: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 		}
 
         public void SimulateButtonPress(bool press) {
             byte[] response = new byte[0];
             byte[] data = new byte[1];
 
-            if (!connected) throw new ttrbase.TTR_Exception("SimulateButtonPress: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("SimulateButtonPress: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             data[0] = (byte)((press) ? 0x01 : 0x00);
             ExecuteFunction(CMD_SIMULATE_BUTTON_PRESS, data, ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "SimulateButtonPress", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("SimulateButtonPress: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("SimulateButtonPress: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
         public bool GetButtonState() {
             byte[] response = new byte[0];
             byte[] data = new byte[0];
 
-            if (!connected) throw new ttrbase.TTR_Exception("GetButtonState: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("GetButtonState: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             ExecuteFunction(CMD_BUTTON, data, ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "GetButtonState", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("GetButtonState: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("GetButtonState: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             // The raw state is inverted, so a zero byte from the device reads as pressed.
             return (ttrbase.ExtractBoolU8( response, 0) == false) ? true : false;
@@ -801,12 +803,12 @@ namespace Dormelia {
             byte[] response = new byte[0];
             byte[] data = new byte[1];
 
-            if (!connected) throw new ttrbase.TTR_Exception("GetButtonPressed: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("GetButtonPressed: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             data[0] = (byte)(( clear) ? 0x01 : 0x00);
             ExecuteFunction(CMD_GET_BUTTON_PRESS, data, ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "GetButtonPressed", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("GetButtonPressed: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("GetButtonPressed: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             return (ttrbase.ExtractBoolU8( response, 0) == false) ? false : true;
         }
@@ -815,16 +817,16 @@ namespace Dormelia {
 			byte[] response = new byte[0];
 			byte[] data = new byte[1];
 
-            if (!connected) throw new ttrbase.TTR_Exception("SetAccelRange: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("SetAccelRange: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data[0] = (byte)(grange & 0xFF);
             ExecuteFunction(CMD_ACCEL_G_RANGE, data, ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "SetAccelRange", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("SetAccelRange: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("SetAccelRange: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             // A reply other than 1 means the calibration for the new range failed its CRC check.
-            if (response[0] != 1) throw new ttrbase.TTR_Exception("SetAccelRange: Calibration CRC Fail", ttrbase.TTR_Exception.ERROR_INVALID_CALIBRATION);
+            if (response[0] != 1) throw new ttrbase.TTR_Exception("SetAccelRange: Calibration CRC Fail", ttrbase.TTR_Exception.ERR_CALCRCFAIL);
 		}
 
         public int GetAccelRange() {
@@ -832,11 +834,11 @@ namespace Dormelia {
             byte[] response = new byte[0];
             byte[] data = new byte[0];
 
-            if (!connected) throw new ttrbase.TTR_Exception("GetAccelRange: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("GetAccelRange: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             ExecuteFunction(CMD_GET_ACCEL_G_RANGE, data, ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "GetAccelRange", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("GetAccelRange: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("GetAccelRange: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             return response[0];
 		}
@@ -847,14 +849,14 @@ namespace Dormelia {
             // byte is 0.
             byte[] data = new byte[1 + 32 + 64 + 2];
 
-            if (!connected) throw new ttrbase.TTR_Exception("MonitorDisable: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("MonitorDisable: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             for (int i = 0; i < data.Length; i++) data[i] = 0x00;	// this should disable monitor
 
             ExecuteFunction(CMD_MONITOR_ENABLE, data, ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "MonitorDisable", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("MonitorDisable: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("MonitorDisable: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
         public void MonitorEnable() {
@@ -875,7 +877,7 @@ namespace Dormelia {
             int ste = 0;
 
             if( AlignEpoch ) {
-                if( Epoch <= 0 ) throw new ttrbase.TTR_Exception("MonitorEnable: Epoch must be greater than 0",ttrbase.TTR_Exception.ERROR_INVALID_ARGUMENT);
+                if( Epoch <= 0 ) throw new ttrbase.TTR_Exception("MonitorEnable: Epoch must be greater than 0",ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
 
                 // For epochs of a minute or more, whole minutes only: start on the next minute
                 // boundary. Example: 42 s past the minute gives ste = 18. A non-multiple of 60
@@ -908,7 +910,7 @@ namespace Dormelia {
             ttrbase.cmdmaker data = new ttrbase.cmdmaker();
             UInt16 start = (UInt16)ste;
 
-            if (!connected) throw new ttrbase.TTR_Exception("MonitorEnable: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("MonitorEnable: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data.add_u8(0x01);
             data.add_datetime( time.Time_Date, 32);
@@ -918,26 +920,26 @@ namespace Dormelia {
             ExecuteFunction(CMD_MONITOR_ENABLE, data.ToArray(), ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "MonitorEnable", response);
-            if (response.Length != 1) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 1) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
             // Status codes are checked from 6 down to 2. Any other nonzero code, including 1, is
             // reported as a calibration failure.
-            if (response[0] == 6) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Device Config parameters", ttrbase.TTR_Exception.ERROR_INVALID_ARGUMENT);
-            if (response[0] == 5) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Init Timestamp", ttrbase.TTR_Exception.ERROR_TIME);
+            if (response[0] == 6) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Device Config parameters", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
+            if (response[0] == 5) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Init Timestamp", ttrbase.TTR_Exception.ERR_INITTIMECRCFAIL);
             if (response[0] == 4) throw new ttrbase.TTR_Exception("MonitorEnable: Device not erased", 11);
-            if (response[0] == 3) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Device Info", ttrbase.TTR_Exception.ERROR_INVALID_METADATA);
-            if (response[0] == 2) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Configuration", ttrbase.TTR_Exception.ERROR_INVALID_CONFIGURATION);
-            if (response[0] !=0) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Calibration", ttrbase.TTR_Exception.ERROR_INVALID_CALIBRATION);
+            if (response[0] == 3) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Device Info", ttrbase.TTR_Exception.ERR_INFOCRCFAIL);
+            if (response[0] == 2) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Configuration", ttrbase.TTR_Exception.ERR_INVALIDCONFIG);
+            if (response[0] !=0) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Calibration", ttrbase.TTR_Exception.ERR_CALCRCFAIL);
         }
 
         public void AccelPurge() {
             byte[] response = new byte[0];
 
-            if (!connected) throw new ttrbase.TTR_Exception("AccelPurge: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("AccelPurge: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             ExecuteFunction(CMD_SAMPLE_BUFFER_PURGE, new byte[0], ref response);
 
             hexprint(KERNEL_DEBUG_LEVEL_2, "AccelPurge", response);
-            if (response.Length != 0) throw new ttrbase.TTR_Exception("AccelPurge: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+            if (response.Length != 0) throw new ttrbase.TTR_Exception("AccelPurge: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
         /// <summary>
@@ -953,7 +955,7 @@ namespace Dormelia {
             int bchunk;
             byte[] pdata = new byte[0];
 
-            if (!connected) throw new ttrbase.TTR_Exception("Fram_Read: Device not connected", ttrbase.TTR_Exception.ERROR_INVALID_USE);
+            if (!connected) throw new ttrbase.TTR_Exception("Fram_Read: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 
             data = new byte[0];
 
@@ -972,7 +974,7 @@ namespace Dormelia {
                 hexprint(KERNEL_DEBUG_LEVEL_2, "Fram_Read", pdata);
                 // Each chunk must come back at its exact requested size. This is what lets the
                 // reassembly below fill exactly count bytes.
-                if (pdata.Length!=bchunk) throw new ttrbase.TTR_Exception("Fram_Read: Invalid response length", ttrbase.TTR_Exception.ERROR_COMMUNICATION);
+                if (pdata.Length!=bchunk) throw new ttrbase.TTR_Exception("Fram_Read: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
                 parts.Add(pdata);
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 using System.Threading;
+using d2xx;
 
 namespace Dormelia
 {
@@ -182,6 +183,15 @@ namespace Dormelia
         protected const UInt32 VIDPID = 0x04025358;
         protected const UInt32 VIDPID2 = 0x04025359;
         protected const int BAUD_TTR = 125000;
+
+        /// <summary>
+        /// Field widths in bytes, used to step through a stored block.
+        /// </summary>
+        public const int CrcSize = 2;
+        public const int BoolType8Size = 1;
+        public const int BaurdSize = 2;
+        public const int ByteSize = 1;
+        public const int LongSize = 4;
 
         /// <summary>
         /// Maps a sub-operation's 0..1 progress onto part of an overall bar as offset + slope *
