@@ -192,6 +192,8 @@ public partial class SensorDevice : sdcomm
         DeviceCache.info_flush();
 
         Fram_Write(0x1800, data);
+        // The write succeeded, so the cached copy is what the device now holds.
+        info.valid = true;
         DeviceCache.info = info;
     }
 
@@ -241,6 +243,8 @@ public partial class SensorDevice : sdcomm
         DeviceCache.caps_flush();
 
         Fram_Write(0x1900, data);
+        // The write succeeded, so the cached copy is what the device now holds.
+        caps.valid = true;
         DeviceCache.caps = caps;
     }
 
@@ -301,6 +305,8 @@ public partial class SensorDevice : sdcomm
         DeviceCache.config_flush();
 
         Fram_Write(0, data);
+        // The write succeeded, so the cached copy is what the device now holds.
+        config.valid = true;
         DeviceCache.config = config;
     }
 
@@ -581,6 +587,7 @@ public partial class SensorDevice : sdcomm
         // and leaves flash unprotected.
         Flash_Protect(true);        // Need to re-protect Flash memory after write
 
+        cal.valid = true;
         DeviceCache.cal = cal;
     }
 

@@ -790,13 +790,14 @@ namespace Dormelia
 				{
 					switch (rxbuffer[idx])
 					{
-						// A new start byte discards any partial frame: the write index is not
-						// reset, but the checksum and stuff state are, so bytes from a broken
-						// frame are overwritten only from where writing left off.
+						// A new start byte discards any partial frame: the write index, the
+						// checksum and the stuff state are all reset, so no bytes of a broken
+						// frame stay in front of the new one.
 						case START_BYTE_RESP:
 							start = true;
 							oddstuff = false;
 							checksum = 0;
+							rxindex = 0;
 							break;
 						case STUFF_BYTE : 
 							if (start)
