@@ -502,6 +502,7 @@ FT_STATUS FT_Open(int index, FT_HANDLE *handle)
     opened = 1;
     txhead = txn = in_frame = 0;
     purge_samples();
+    at_rest(newest);
     last_tick = now();
     *handle = HANDLE;
     return FT_OK;

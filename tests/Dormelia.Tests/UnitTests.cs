@@ -345,14 +345,16 @@ namespace Dormelia.Tests
         }
 
         [Fact]
-        public void Nac1ListsTheUnitAndItsCapabilities()
+        public void Nac1ListsTheUnitItsCapabilitiesThenStreams()
         {
-            string output = Unit.Run("nac1", null, 3000);
+            string output = Unit.Run("nac1", null, 4000);
             Assert.Contains("Number of connected devices:1", output);
             Assert.Contains("DevID        = 04025358 - Dormelia GP1", output);
             Assert.Contains("SampleRate    = 100", output);
             Assert.Contains("Range: 0 = 1.5g", output);
             Assert.Contains("Range: 3 = 6g", output);
+            Assert.Contains("Device firmware version = 1.0.0.0", output);
+            Assert.Matches(@"Missed : X : Y : Z\n(0 : -?0 : -?0 : 1\n){10}", output);
         }
     }
 }
