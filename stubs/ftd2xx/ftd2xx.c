@@ -5,7 +5,7 @@
  * encodes it and queues the unit's reply frame for FT_Read. The unit keeps its FRAM, DataFlash,
  * FTDI user area and settings for the life of the process; when FTD2XX_STUB_IMAGE names a file,
  * they are read from it when a handle is opened and written back when it is closed (the file
- * starts with the 8 KiB FRAM). Layouts: shared/unit-protocol.md.
+ * starts with the 8 KiB FRAM, then the 4096 flash pages). Layouts: shared/unit-protocol.md.
  *
  * Build: gcc -shared -fPIC -O2 -o libftd2xx.so ftd2xx.c -lm
  */
