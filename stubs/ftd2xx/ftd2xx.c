@@ -288,6 +288,7 @@ static void command(uint8_t fn, const uint8_t *p, int n)
     case 0x12: break;                                                              /* LED */
     case 0x13: break;                     /* epoch record: the stand-in runs no epoch processing */
     case 0x14:                                                                     /* FRAM read */
+    case 0x3C:                                                   /* memory read: the FRAM too */
         if (a + c <= FRAM_SIZE) { memcpy(out, u.fram + a, c); r = c; }
         break;
     case 0x15:                                                                     /* FRAM write */
@@ -391,7 +392,6 @@ static void command(uint8_t fn, const uint8_t *p, int n)
     }
     case 0x3A: out[0] = u.range; r = 1; break;
     case 0x3B: put16(out, 0x5A3C); out[2] = 1; r = 3; break;                       /* code CRC */
-    case 0x3C: if (a + c <= FRAM_SIZE) { memcpy(out, u.fram + a, c); r = c; } break;
     case 0x3D: for (int i = 0; i < 3; i++) put16(out + i * 2, 0x3FDC + lround(to_g(i, newest[i]) * 1000)); r = 6; break;
     case 0x3E: u.filter_enable = p[0]; break;
     case 0x3F: out[0] = u.filter_enable; r = 1; break;
