@@ -858,11 +858,11 @@ public partial class SensorDevice : sdcomm
 
 		/// <summary>
 		/// The range is an index from 0 to 3 into the list that AccelRanges returns for the current
-		/// accelerometer.
+		/// accelerometer. An unrecognised accelerometer has no ranges, so every index is invalid.
 		/// </summary>
 		public string AccelRange(int range)
 		{
-			if (range<0 || range > 3) return "Invalid Range";
+			if (range<0 || range >= AccelRanges().Count) return "Invalid Range";
 			return (AccelRanges())[range];
 		}
 

@@ -869,9 +869,9 @@ public partial class SensorDevice : sdcomm
                 DataSteps++;
                 if (prog != null)
                 {
-                    // DataSteps is not reset between passes, so this ratio can exceed 1. The
-                    // Math.Min call caps the progress value at 1.0.
-                    ProgressVal = Math.Min(((double)DataSteps / (double)(FlashPageCount - LastPageCount)) * DataOverallProgress, 1.00);
+                    // DataSteps is not reset between passes, so it is set against all the pages
+                    // now in flash: each pass ends at its ceiling, below 1.0.
+                    ProgressVal = Math.Min(((double)DataSteps / (double)FlashPageCount) * DataOverallProgress, 1.00);
                     if (prog(ProgressVal, ctx))
                     {
                         // User opted to cancel

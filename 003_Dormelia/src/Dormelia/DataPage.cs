@@ -38,11 +38,13 @@ namespace Dormelia
             }
 
             /// <summary>
-            /// Equality compares only the raw bytes, not valid, PageNumber or Count. Both arguments
-            /// must be non-null.
+            /// Equality compares only the raw bytes, not valid, PageNumber or Count. Two nulls are
+            /// equal, and one null is not.
             /// </summary>
             private static bool comparequal(DataPage P1, DataPage P2)
             {
+                if (Object.ReferenceEquals(P1, P2)) return true;
+                if (((object)P1 == null) || ((object)P2 == null)) return false;
                 if (P1.Data.Length != P2.Data.Length) return false;
                 for (int i = 0; i < P1.Data.Length; i++) if (P1.Data[i] != P2.Data[i]) return false;
 
@@ -83,15 +85,16 @@ namespace Dormelia
 
             public override bool Equals(Object obj)
             {
-                return (this == (DataPage)obj);
+                return (this == (obj as DataPage));
             }
             /// <summary>
-            /// Equals is overridden by content, but the hash remains reference-based. Equal pages
-            /// can therefore land in different hash buckets.
+            /// The hash is taken over the raw bytes, as Equals is, so equal pages share a hash.
             /// </summary>
             public override int GetHashCode()
             {
-                return base.GetHashCode();
+                HashCode hash = new HashCode();
+                hash.AddBytes(Data);
+                return hash.ToHashCode();
             }
             public override string ToString()
             {

@@ -552,12 +552,15 @@ namespace Dormelia {
 
 	    	if(!connected) throw new ttrbase.TTR_Exception("Flash_EraseAll: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 	    	
-            // A full erase runs with write protection lifted and then restores it. If
-            // ExecuteFunction throws, protection is left off. The response is checked only after
-            // protection has been restored.
+            // A full erase runs with write protection lifted and then restores it, also when
+            // ExecuteFunction throws. The response is checked only after protection has been
+            // restored.
             Flash_Protect(false); 
+            try {
 	    	ExecuteFunction(CMD_FLASH_ERASE, data, ref response);
+            } finally {
 	        Flash_Protect(true);
+            }
 	    	
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "Flash_EraseAll", response);
             if (response.Length != 0) throw new ttrbase.TTR_Exception("Flash_EraseAll: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);

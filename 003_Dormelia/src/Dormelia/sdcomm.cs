@@ -272,11 +272,11 @@ namespace Dormelia
 			/// <returns></returns>
 			public override bool Equals(object obj)
 			{
-				// The cast throws for a non-null object that is not a VersionInfo, rather than
-				// returning false.
+				// A non-null object that is not a VersionInfo compares as null, so it is not
+				// equal.
 				if (obj == null )
 					return false;
-				else return ((VersionInfo)this == (VersionInfo)obj);
+				else return ((VersionInfo)this == (obj as VersionInfo));
 			}
 
 
@@ -286,9 +286,9 @@ namespace Dormelia
 			/// <returns>return hash code for the object</returns>
 			public override int GetHashCode()
 			{
-				// This is the reference-based hash, so two equal versions can hash differently.
-				// They will not match as dictionary or set keys.
-				return base.GetHashCode();
+				// The build is left out because equality may ignore it, so two equal versions
+				// always hash alike.
+				return HashCode.Combine(VersionMajor, VersionMinor, VersionRevision);
 			}
   
 			/// <summary>

@@ -161,17 +161,17 @@ namespace Dormelia
             }
 
             /// <summary>
-            /// A non-null object of another type makes the cast throw instead of returning false.
+            /// A non-null object of another type compares as null, so it is not equal.
             /// </summary>
             public override bool Equals(object obj)
             {
                 if (obj == null) return false;
-                return (this == (TTRDevice)obj);
+                return (this == (obj as TTRDevice));
             }
 
             public override int GetHashCode()
             {
-                return base.GetHashCode();
+                return HashCode.Combine(Index, SerialNumber, Description, DevID, LocID, Open);
             }
 
         };
@@ -559,6 +559,8 @@ namespace Dormelia
             }
             catch (D2xxDriver.D2xx_Exception e)
             {
+                // A handle opened before the failing call is closed, so the unit is not left in use.
+                this.Driver.D2xx_Disconnect();
                 throw new TTR_Exception("Connect", TTR_Exception.ERR_D2XX, e);
             }
         }
