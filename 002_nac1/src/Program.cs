@@ -61,11 +61,11 @@ namespace nac1
 				}
 				Console.WriteLine();
 
-				// Always disconnect when done
-				ttr.Disconnect();
-
 			} catch (ttrbase.TTR_Exception e) {
 				Console.WriteLine("{0}", e);
+			} finally {
+				// Always disconnect when done, also after a failed step
+				ttr.Disconnect();
 			}
 		}
 
