@@ -114,7 +114,7 @@ namespace Dormelia
  
                 // The buffer is reused: the new bytes overwrite Data before the CRC is checked,
                 // even if the check then fails.
-                if (data.Length - idx - 264 < 0) throw new ttrbase.TTR_Exception("DataPage: Invalid Parameter data length", 6);
+                if (data.Length - idx - 264 < 0) throw new ttrbase.TTR_Exception("DataPage: Invalid Parameter data length", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
                 Array.Copy(data, idx, Data, 0, 264);
 
                 calcrc = ttrbase.computecrc16(Data, 2, 262);

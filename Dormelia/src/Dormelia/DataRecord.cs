@@ -51,7 +51,7 @@ namespace Dormelia
             {
                 // Throws if fewer than count bytes remain after idx. Data is replaced by a fresh
                 // copy of exactly count bytes.
-                if (data.Length - idx - count < 0) throw new ttrbase.TTR_Exception("DataRecord: Invalid Parameter data length", 6);
+                if (data.Length - idx - count < 0) throw new ttrbase.TTR_Exception("DataRecord: Invalid Parameter data length", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
 
                 Data = new byte[count];
                 Array.Copy(data, idx, Data, 0, count);

@@ -254,7 +254,7 @@ namespace Dormelia
                 // the object unchanged.
                 int version = br.ReadUInt16();  //version
                 if (version != 0)
-                    throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", 12);
+                    throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", ttrbase.TTR_Exception.ERR_UNSUPPORTED);
                 // Reads a fixed 4839 bytes. This count must match what CreateDeviceCal produces,
                 // or the valid flag is read from the wrong byte.
                 this.ParseDeviceCal(br.ReadBytes(4839));

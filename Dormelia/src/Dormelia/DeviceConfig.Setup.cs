@@ -201,7 +201,7 @@ public partial class SensorDevice : Dormelia.sdcomm
 				}
 				default:
 				{
-					throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", 12);
+					throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", ttrbase.TTR_Exception.ERR_UNSUPPORTED);
 				}
 			}
 		}
@@ -393,7 +393,7 @@ public partial class SensorDevice : Dormelia.sdcomm
 		public bool StoreData(byte[] data, int idx, int count)
 		{
 			if(data.Length - idx - count < 0)
-				throw new ttrbase.TTR_Exception("StoreData: Invalid Parameter data length", 6);
+				throw new ttrbase.TTR_Exception("StoreData: Invalid Parameter data length", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
 
 			Data = new byte[count];
 

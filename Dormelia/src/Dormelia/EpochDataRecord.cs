@@ -111,7 +111,7 @@ namespace Dormelia
                         ParseDataRecord(config, br.ReadBytes(n), 0, 8);
                         break;
                     default:
-                        throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", 12);
+                        throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", ttrbase.TTR_Exception.ERR_UNSUPPORTED);
                 }
                 // These two fields follow the record bytes, so n must match what was written or
                 // these reads will be misaligned.

@@ -522,7 +522,7 @@ public partial class SensorDevice : sdcomm {
             // With count 16 the result is 0 and the call is accepted, because the span ends
             // exactly at the last byte.
             if ((data.Length - idx - count) < 0)
-                throw new ttrbase.TTR_Exception("StoreData: Invalid Parameter data length", 6);
+                throw new ttrbase.TTR_Exception("StoreData: Invalid Parameter data length", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
             // A count of 0 that passes the check gives an empty array, not null.
             Data = new byte[count];
             Array.Copy(data, idx, Data, 0, count);

@@ -59,7 +59,7 @@ namespace Dormelia
             {
                 // Throws if fewer than count bytes are available from idx. The copy then stores
                 // exactly count bytes, replacing any earlier Data.
-                if (data.Length - idx - count < 0) throw new ttrbase.TTR_Exception("StoreData: Invalid Parameter data length", 6);
+                if (data.Length - idx - count < 0) throw new ttrbase.TTR_Exception("StoreData: Invalid Parameter data length", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
                 Data = new byte[count];
 
                 Array.Copy(data, idx, Data, 0, count);

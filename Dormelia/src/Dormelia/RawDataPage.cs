@@ -46,7 +46,7 @@ namespace Dormelia
                     Temperature = ConvertTemperature(ttrbase.ExtractS16(Data, 11));
 
                     //Range check - only 50 samples to a page
-                    if (Count > 50) throw new ttrbase.TTR_Exception("ParseDataPage: Invalid data page size", LED_PRIO_POWERUP);
+                    if (Count > 50) throw new ttrbase.TTR_Exception("ParseDataPage: Invalid data page size", ttrbase.TTR_Exception.ERR_DATACORRUPT);
 
                     //parse records
                     RawDataRecord rec;

@@ -78,7 +78,7 @@ namespace Dormelia
                 BinaryReader br = new BinaryReader(stream);
 
                 int version = br.ReadUInt16();
-                if (version != 0) throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", 12);
+                if (version != 0) throw new ttrbase.TTR_Exception("Deserialize: Unsupported serial stream", ttrbase.TTR_Exception.ERR_UNSUPPORTED);
 
                 // The 5 bytes are read through the same parser used for device pages. That parser
                 // also sets valid, which is then overwritten by the stored flag.

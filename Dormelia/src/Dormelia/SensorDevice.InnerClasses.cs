@@ -74,7 +74,7 @@ namespace Dormelia {
                 if (data.Length - idx - count < 0) {
                     throw new ttrbase.TTR_Exception(
                         "StoreData: Invalid Parameter data length",
-                        6
+                        ttrbase.TTR_Exception.ERR_INVALIDPARAMETER
                         );
                 }
 
@@ -149,7 +149,7 @@ namespace Dormelia {
                 if (data.Length - idx - count < 0) {
                     throw new ttrbase.TTR_Exception(
                         "StoreData: Invalid Parameter data length",
-                        6
+                        ttrbase.TTR_Exception.ERR_INVALIDPARAMETER
                         );
                 }
 
@@ -728,7 +728,7 @@ namespace Dormelia {
                 if(data.Length - idx - inc < 0) {
                     throw new ttrbase.TTR_Exception(
                         "ParseDataRecord: Invalid Parameter data length",
-                        6
+                        ttrbase.TTR_Exception.ERR_INVALIDPARAMETER
                         );
                 }
 
@@ -893,7 +893,7 @@ namespace Dormelia {
                 if(data.Length - idx - inc < 0) {
                     throw new ttrbase.TTR_Exception(
                         "ParseDataRecord: Invalid Parameter data length",
-                        6
+                        ttrbase.TTR_Exception.ERR_INVALIDPARAMETER
                         );
                 }
 
@@ -1131,7 +1131,7 @@ namespace Dormelia {
                     if(((Count) * data_rec_bits) > 2064) {
                         throw new ttrbase.TTR_Exception(
                             "ParseDataPage: Invalid data page size",
-                            LED_PRIO_POWERUP
+                            ttrbase.TTR_Exception.ERR_DATACORRUPT
                             );
                     }
 

@@ -20,7 +20,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("GetSamples: Device not connected", 13);
+				throw new TTR_Exception("GetSamples: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			CmdData = new byte[0];
@@ -31,7 +31,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 6)
-				throw new TTR_Exception("GetSamples: Invalid response length", 3);
+				throw new TTR_Exception("GetSamples: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// Each axis arrives as an unsigned 16-bit count and is shifted by the fixed offset
 			// 0x3FDC, then divided by 1000. A raw value of 0x3FDC reads as 0.0, and 0x3FDC + 1000
@@ -49,7 +49,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("SampleStreamingEnable: Device not connected", 13);
+				throw new TTR_Exception("SampleStreamingEnable: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			if (Enable)
@@ -63,7 +63,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 1)
-				throw new TTR_Exception("SampleStreamingEnable: Invalid response length", 3);
+				throw new TTR_Exception("SampleStreamingEnable: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// A response byte of zero is reported as success, so a true return means the device
 			// accepted the enable or disable request.
@@ -78,7 +78,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("SimulateSamplesEnable: Device not connected", 13);
+				throw new TTR_Exception("SimulateSamplesEnable: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			if (Enable)
@@ -92,7 +92,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 0)
-				throw new TTR_Exception("SimulateSamplesEnable: Invalid response length", 3);
+				throw new TTR_Exception("SimulateSamplesEnable: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 		}
 
 		// GetSimulateSamplesEnable()
@@ -103,7 +103,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("GetSimulateSamplesEnable: Device not connected", 13);
+				throw new TTR_Exception("GetSimulateSamplesEnable: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			CmdData = new byte[0];
@@ -114,7 +114,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 1)
-				throw new TTR_Exception("GetSimulateSamplesEnable: Invalid response length", 3);
+				throw new TTR_Exception("GetSimulateSamplesEnable: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			return ExtractBoolU8(RespData, 0);
 		}
@@ -144,7 +144,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("SimulateSamples: Device not connected", 13);
+				throw new TTR_Exception("SimulateSamples: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			for (int idx = 0; idx < records; idx++)
@@ -160,7 +160,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 1)
-				throw new TTR_Exception("SimulateSamples: Invalid response length", 3);
+				throw new TTR_Exception("SimulateSamples: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// The single response byte is handed back unchanged as an int in the range 0 to 255.
 			return (int)RespData[0];
@@ -179,7 +179,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("SimulateTemperature: Device not connected", 13);
+				throw new TTR_Exception("SimulateTemperature: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			if (Enable)
@@ -200,7 +200,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 0)
-				throw new TTR_Exception("SimulateTemperature: Invalid response length", 3);
+				throw new TTR_Exception("SimulateTemperature: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 		}
 
 		// GetSimulateTemperature()
@@ -211,7 +211,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("GetSimulateTemperature: Device not connected", 13);
+				throw new TTR_Exception("GetSimulateTemperature: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			CmdData = new byte[0];
@@ -222,7 +222,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 3)
-				throw new TTR_Exception("GetSimulateTemperature: Invalid response length", 3);
+				throw new TTR_Exception("GetSimulateTemperature: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// Convert counts to degrees C (format is xxxxxxxx.xxxxxxxx)
 			// 1 C = 128 counts
@@ -243,7 +243,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("GetSampleFrontEnd: Device not connected", 13);
+				throw new TTR_Exception("GetSampleFrontEnd: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			CmdData = new byte[0];
@@ -254,7 +254,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 20)
-				throw new TTR_Exception("GetSampleFrontEnd: Invalid response length", 3);
+				throw new TTR_Exception("GetSampleFrontEnd: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// The length is checked at 20 bytes before the record is parsed, so the parser can
 			// rely on a full buffer.
@@ -272,7 +272,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("GetSampleBufferInfo: Device not connected", 13);
+				throw new TTR_Exception("GetSampleBufferInfo: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			CmdData = new byte[0];
@@ -283,7 +283,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 8)
-				throw new TTR_Exception("GetSampleBufferInfo: Invalid response length", 3);
+				throw new TTR_Exception("GetSampleBufferInfo: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// The length is checked at 8 bytes before the record is parsed, so the parser can rely
 			// on a full buffer.
@@ -321,7 +321,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("GetVBat: Device not connected", 13);
+				throw new TTR_Exception("GetVBat: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// send the command
 			ExecuteFunction(CMD_VBAT, new byte[0], ref RespData);
@@ -329,7 +329,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 2)
-				throw new TTR_Exception("GetVBat: Invalid response length", 3);
+				throw new TTR_Exception("GetVBat: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// The raw value is a 12-bit style count, where 4095 is full scale at 3 V. For example,
 			// 2730 counts gives about 2.0 V.
@@ -367,7 +367,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("GetAlerts: Device not connected", 13);
+				throw new TTR_Exception("GetAlerts: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			CmdData = new byte[0];
@@ -378,7 +378,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 6)
-				throw new TTR_Exception("GetAlerts: Invalid response length", 3);
+				throw new TTR_Exception("GetAlerts: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// The three 16-bit alert words come in order: global, primary, secondary.
 			Alerts.Alerts_Global = ExtractU16(RespData, 0);
@@ -400,7 +400,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("GetLockStatus: Device not connected", 13);
+				throw new TTR_Exception("GetLockStatus: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			CmdData[0] = 0;
@@ -411,7 +411,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 1)
-				throw new TTR_Exception("GetLockStatus: Invalid response length", 3);
+				throw new TTR_Exception("GetLockStatus: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			if (RespData[0] == 0) return false;
 			return true;
@@ -426,7 +426,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("LockDevice: Device not connected", 13);
+				throw new TTR_Exception("LockDevice: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			CmdData[0] = 2;
@@ -437,7 +437,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 1)
-				throw new TTR_Exception("LockDevice: Invalid response length", 3);
+				throw new TTR_Exception("LockDevice: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// In this function a nonzero reply means true. In UnlockDevice the sense is reversed,
 			// and zero means success.
@@ -459,7 +459,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("UnlockDevice: Device not connected", 13);
+				throw new TTR_Exception("UnlockDevice: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			for (int n = 0; n < 17; n++)
@@ -477,7 +477,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 1)
-				throw new TTR_Exception("UnlockDevice: Invalid response length", 3);
+				throw new TTR_Exception("UnlockDevice: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// A zero reply means the unlock was accepted. This is the reverse of the lock and
 			// status calls.
@@ -494,7 +494,7 @@ namespace Dormelia
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
-				throw new TTR_Exception("EraseData: Device not connected", 13);
+				throw new TTR_Exception("EraseData: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 			// build up the command
 			CmdData = new byte[0];
@@ -509,7 +509,7 @@ namespace Dormelia
 
 			// process the response
 			if (RespData.Length != 0)
-				throw new TTR_Exception("EraseData: Invalid response length", 3);
+				throw new TTR_Exception("EraseData: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 		}
 
@@ -792,7 +792,7 @@ namespace Dormelia
 				// This rejects a range that would run past the end of the source. A negative idx
 				// or count is not caught here and fails inside Array.Copy.
 				if ((data.Length - idx - count) < 0)
-					throw new TTR_Exception("StoreData: Invalid Parameter data length", 6);
+					throw new TTR_Exception("StoreData: Invalid Parameter data length", TTR_Exception.ERR_INVALIDPARAMETER);
 
 				// Data gets its own copy, so the parsed fields do not depend on the caller's
 				// buffer.
@@ -863,7 +863,7 @@ namespace Dormelia
 			public void StoreData(byte[] data,int idx, int count)
 			{
 				if ((data.Length - idx - count) < 0)
-	                throw new TTR_Exception("StoreData: Invalid Parameter data length", 6);
+	                throw new TTR_Exception("StoreData: Invalid Parameter data length", TTR_Exception.ERR_INVALIDPARAMETER);
 
 				this.Data = new byte[count];
 				Array.Copy(data, idx, this.Data, 0, count);

@@ -232,7 +232,7 @@ public partial class SensorDevice : sdcomm
 			// Short input throws instead of returning, so callers must handle TTR_Exception code
 			// 6.
 			if ((data.Length - idx - 19) < 0)
-				throw new TTR_Exception("ParseDevicePassword: Invalid Parameter data length", 6);
+				throw new TTR_Exception("ParseDevicePassword: Invalid Parameter data length", TTR_Exception.ERR_INVALIDPARAMETER);
 			befcrc = computecrc16(data, idx+2, 17);
 			afrcrc = ExtractU16(data, idx);
 			if (afrcrc == befcrc)
@@ -289,7 +289,7 @@ public partial class SensorDevice : sdcomm
 			UInt16 afrcrc;
 
 			if ((data.Length - idx - 8) < 0)
-				throw new TTR_Exception("ParseTimeStamp: Invalid Parameter data length", 6);
+				throw new TTR_Exception("ParseTimeStamp: Invalid Parameter data length", TTR_Exception.ERR_INVALIDPARAMETER);
 			befcrc = computecrc16(data, idx+2, 6);
 			afrcrc = ExtractU16(data, idx);
 			if (afrcrc == befcrc)
@@ -349,7 +349,7 @@ public partial class SensorDevice : sdcomm
 		{
 			BinaryReader br = new BinaryReader(stream);
 			int version = br.ReadUInt16();
-			if (version != 0) throw new SensorDevice.TTR_Exception("Deserialize: Unsupported serial stream", 12);
+			if (version != 0) throw new SensorDevice.TTR_Exception("Deserialize: Unsupported serial stream", SensorDevice.TTR_Exception.ERR_UNSUPPORTED);
 			valid = br.ReadBoolean();
 			Time_Date = DateTime.FromBinary(br.ReadInt64());
 			Zone_Info = br.ReadString();
@@ -364,7 +364,7 @@ public partial class SensorDevice : sdcomm
 		public bool StoreData(byte[] data, int idx, int count)
 		{
 			if ((data.Length - idx - count) < 0)
-				throw new TTR_Exception("StoreData: Invalid Parameter data length", 6);
+				throw new TTR_Exception("StoreData: Invalid Parameter data length", TTR_Exception.ERR_INVALIDPARAMETER);
 			Data = new byte[count];
 			Array.Copy(data, idx, Data, 0, count);
 			if (computecrc16(Data, 2, count - 2) == ExtractU16(Data, 0))
@@ -457,7 +457,7 @@ public partial class SensorDevice : sdcomm
 		{
 			BinaryReader br = new BinaryReader(stream);
 			int version = br.ReadUInt16();
-			if (version != 0 && version != 1) throw new SensorDevice.TTR_Exception("Deserialize: Unsupported serial stream", 12);
+			if (version != 0 && version != 1) throw new SensorDevice.TTR_Exception("Deserialize: Unsupported serial stream", SensorDevice.TTR_Exception.ERR_UNSUPPORTED);
 			valid = br.ReadBoolean();
 			if (version == 1)
 				DeviceType = br.ReadUInt16();
@@ -471,7 +471,7 @@ public partial class SensorDevice : sdcomm
 		public bool StoreData(byte[] data, int idx, int count)
 		{
 			if ((data.Length - idx - count) < 0)
-				throw new TTR_Exception("StoreData: Invalid Parameter data length", 6);
+				throw new TTR_Exception("StoreData: Invalid Parameter data length", TTR_Exception.ERR_INVALIDPARAMETER);
 			Data = new byte[count];
 			Array.Copy(data, idx, Data, 0, count);
 			if (computecrc16(Data, 2, count - 2) == ExtractU16(Data, 0))
@@ -845,7 +845,7 @@ public partial class SensorDevice : sdcomm
 		{
 			BinaryReader br = new BinaryReader(stream);
 			int version = br.ReadUInt16();
-			if (version != 0 && version != 1) throw new SensorDevice.TTR_Exception("Deserialize: Unsupported serial stream", 12);
+			if (version != 0 && version != 1) throw new SensorDevice.TTR_Exception("Deserialize: Unsupported serial stream", SensorDevice.TTR_Exception.ERR_UNSUPPORTED);
 			valid = br.ReadBoolean();
 			Accelerometer = br.ReadByte();
 			FlashDevice = br.ReadByte();
@@ -943,7 +943,7 @@ public partial class SensorDevice : sdcomm
 		public bool StoreData(byte[] data, int idx, int count)
 		{
 			if ((data.Length - idx - count) < 0)
-				throw new TTR_Exception("StoreData: Invalid Parameter data length", 6);
+				throw new TTR_Exception("StoreData: Invalid Parameter data length", TTR_Exception.ERR_INVALIDPARAMETER);
 			Data = new byte[count];
 			Array.Copy(data, idx, Data, 0, count);
 			if (computecrc16(Data, 2, count - 2) == ExtractU16(Data, 0))
@@ -1063,7 +1063,7 @@ public partial class SensorDevice : sdcomm
 		{
 			BinaryReader br = new BinaryReader(stream);
 			int version = br.ReadUInt16();
-			if (version != 0 && version != 1) throw new SensorDevice.TTR_Exception("Deserialize: Unsupported serial stream", 12);
+			if (version != 0 && version != 1) throw new SensorDevice.TTR_Exception("Deserialize: Unsupported serial stream", SensorDevice.TTR_Exception.ERR_UNSUPPORTED);
 			Alerts_Global = br.ReadUInt16();
 			PrimaryAlerts = br.ReadUInt16();
 			SecondaryAlerts = br.ReadUInt16();

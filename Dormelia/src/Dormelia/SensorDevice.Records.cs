@@ -23,7 +23,7 @@ public partial class SensorDevice : sdcomm
         int address_local = address;
 
         if (!connected)
-            throw new TTR_Exception("Fram_Write: Device not connected", 13);
+            throw new TTR_Exception("Fram_Write: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         do
         {
@@ -43,10 +43,10 @@ public partial class SensorDevice : sdcomm
             hexprint(2, "Fram_Write", buffer);
 
             if (buffer.Length != 1)
-                throw new TTR_Exception("Fram_Write: Invalid response length", 3);
+                throw new TTR_Exception("Fram_Write: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
             if (buffer[0] != 0x01)
-                throw new TTR_Exception("Fram_Write: Write Verify Failed", 15);
+                throw new TTR_Exception("Fram_Write: Write Verify Failed", TTR_Exception.ERR_VERIFYFAILED);
 
 
             address_local += i;
@@ -61,13 +61,13 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("Fram_Read_SR: Device not connected", 13);
+            throw new TTR_Exception("Fram_Read_SR: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         ExecuteFunction(43, p, ref buffer);
         hexprint(2, "Fram_Read_SR", buffer);
 
         if (buffer.Length != 1)
-            throw new TTR_Exception("Fram_Read_SR: Invalid response length", 3);
+            throw new TTR_Exception("Fram_Read_SR: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
         return buffer[0];
 
@@ -79,7 +79,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("Fram_Write_SR: Device not connected", 13);
+            throw new TTR_Exception("Fram_Write_SR: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         p[0] = data;
 
@@ -89,7 +89,7 @@ public partial class SensorDevice : sdcomm
         // This command is acknowledged with an empty response, unlike Fram_Write, which returns
         // one status byte.
         if (buffer.Length != 0)
-            throw new TTR_Exception("Fram_Write_SR: Invalid response length", 3);
+            throw new TTR_Exception("Fram_Write_SR: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
     }
 
     //---------------
@@ -100,7 +100,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetDevicePassword: Device not connected", 13);
+            throw new TTR_Exception("GetDevicePassword: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         // The 19 bytes are 1 enabled byte, 16 password bytes and 2 CRC bytes, matching the layout
         // SetDevicePassword writes.
@@ -115,7 +115,7 @@ public partial class SensorDevice : sdcomm
         cmdmaker cmd = new cmdmaker();
 
         if (!connected)
-            throw new TTR_Exception("SetDevicePassword: Device not connected", 13);
+            throw new TTR_Exception("SetDevicePassword: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         cmd.add_bool_u8(passwd.enabled);
         // The password is written into a fixed 16-byte field.
@@ -136,7 +136,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetTimeStamp: Device not connected", 13);
+            throw new TTR_Exception("GetTimeStamp: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         Fram_Read(0x480, 8, ref buffer);
         timestamp.ParseTimeStamp(buffer);
@@ -149,7 +149,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetInitTime: Device not connected", 13);
+            throw new TTR_Exception("GetInitTime: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         Fram_Read(0x400, 98, ref buffer);
         inittime.ParseInitTime(buffer);
@@ -165,7 +165,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetDeviceInfo: Device not connected", 13);
+            throw new TTR_Exception("GetDeviceInfo: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         // Once the cache holds device info, it is returned without reading FRAM, so a change on
         // the device is only seen after the cache is flushed.
@@ -183,7 +183,7 @@ public partial class SensorDevice : sdcomm
     public void SetDeviceInfo(DeviceInfo info)
     {
         if (!connected)
-            throw new TTR_Exception("SetDeviceInfo: Device not connected", 13);
+            throw new TTR_Exception("SetDeviceInfo: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         byte[] data = info.CreateDeviceInfo();
 
@@ -200,7 +200,7 @@ public partial class SensorDevice : sdcomm
     public override DeviceIdentify Identify()
     {
         if (!connected)
-            throw new TTR_Exception("Identify: Device not connected", 13);
+            throw new TTR_Exception("Identify: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         // The identity is read from the device once per cache lifetime and then served from
         // DeviceCache.
@@ -220,7 +220,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetDeviceCaps: Device not connected", 13);
+            throw new TTR_Exception("GetDeviceCaps: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         if (DeviceCache.caps_ok)
             return DeviceCache.caps;
@@ -235,7 +235,7 @@ public partial class SensorDevice : sdcomm
     public void SetDeviceCaps(DeviceCaps caps)
     {
         if (!connected)
-            throw new TTR_Exception("SetDeviceCaps: Device not connected", 13);
+            throw new TTR_Exception("SetDeviceCaps: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         byte[] data = caps.CreateDeviceCaps();
 
@@ -252,7 +252,7 @@ public partial class SensorDevice : sdcomm
     {
 
         if (!connected)
-            throw new TTR_Exception("Fram_Protect: Device not connected", 13);
+            throw new TTR_Exception("Fram_Protect: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 
         // The status register is read back after writing, and false is returned if the value did
@@ -281,7 +281,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetDeviceConfig: Device not connected", 13);
+            throw new TTR_Exception("GetDeviceConfig: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         // The 431-byte configuration at FRAM address 0 is cached after the first good read, and
         // later calls return that copy.
@@ -297,7 +297,7 @@ public partial class SensorDevice : sdcomm
 
     public void SetDeviceConfig(DeviceConfig config)
     {
-        if (!connected) throw new TTR_Exception("SetConfig: Device not connected", 13);
+        if (!connected) throw new TTR_Exception("SetConfig: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         byte[] data = config.CreateDeviceConfig();
 
@@ -323,7 +323,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetScratchPad: Device not connected", 13);
+            throw new TTR_Exception("GetScratchPad: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         Fram_Read(0x1400, 1024, ref buffer);
 
@@ -357,7 +357,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[1024];
 
         if (!connected)
-            throw new TTR_Exception("SetScratchPad: Device not connected", 13);
+            throw new TTR_Exception("SetScratchPad: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         Array.Clear(buffer, 0, 1024);
 
@@ -415,14 +415,14 @@ public partial class SensorDevice : sdcomm
         byte[] Data = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetTemperature: Device not connected", 13);
+            throw new TTR_Exception("GetTemperature: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         ExecuteFunction(26, Packet, ref Data);
 
         hexprint(2, "Get_Temperature", Data);
 
         if (Data.Length != 2)
-            throw new TTR_Exception("Get_Temperature: Invalid response length", 3);
+            throw new TTR_Exception("Get_Temperature: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
         RawTemp = ExtractS16(Data, 0);
 
@@ -435,7 +435,7 @@ public partial class SensorDevice : sdcomm
         byte[] Data = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("SetFilterLPEnable: Device not connected", 13);
+            throw new TTR_Exception("SetFilterLPEnable: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         Packet[0] = (byte)(Enable ? (byte)1 : (byte)0);
 
@@ -444,7 +444,7 @@ public partial class SensorDevice : sdcomm
         hexprint(2, "SetFilterLPEnable", Data);
 
         if (Data.Length != 0)
-            throw new TTR_Exception("SetFilterLPEnable: Invalid response length", 3);
+            throw new TTR_Exception("SetFilterLPEnable: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
     }
 
     public bool GetFilterLPEnable()
@@ -453,14 +453,14 @@ public partial class SensorDevice : sdcomm
         byte[] Data = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetFilterLPEnable: Device not connected", 13);
+            throw new TTR_Exception("GetFilterLPEnable: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         ExecuteFunction(63, Packet, ref Data);
 
         hexprint(2, "GetFilterLPEnable", Data);
 
         if (Data.Length != 1)
-            throw new TTR_Exception("GetFilterLPEnable: Invalid response length", 3);
+            throw new TTR_Exception("GetFilterLPEnable: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
         return (ttrbase.ExtractBoolU8(Data, 0));
     }
@@ -471,7 +471,7 @@ public partial class SensorDevice : sdcomm
         byte[] Data = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("SetAccelSleep: Device not connected", 13);
+            throw new TTR_Exception("SetAccelSleep: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         Packet[0] = (byte)(Sleep ? (byte)1 : (byte)0);
 
@@ -480,7 +480,7 @@ public partial class SensorDevice : sdcomm
         hexprint(2, "SetAccelSleep", Data);
 
         if (Data.Length != 1)
-            throw new TTR_Exception("SetAccelSleep: Invalid response length", 3);
+            throw new TTR_Exception("SetAccelSleep: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
         return ((Data[0] != 0) ? true : false);
     }
@@ -492,7 +492,7 @@ public partial class SensorDevice : sdcomm
         DeviceCRC crc = new DeviceCRC();
 
         if (!connected)
-            throw new TTR_Exception("CheckCRC: Device not connected", 13);
+            throw new TTR_Exception("CheckCRC: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 
 
@@ -506,7 +506,7 @@ public partial class SensorDevice : sdcomm
         {
             // old version without p/w support
             if (Data.Length != 10)
-                throw new TTR_Exception("CheckCRC: Invalid response length", 3);
+                throw new TTR_Exception("CheckCRC: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
             Array.Resize(ref Data, Data.Length + 1);
             Data[Data.Length - 1] = 0;
         }
@@ -514,7 +514,7 @@ public partial class SensorDevice : sdcomm
         {
             // current version
             if (Data.Length != 11)
-                throw new TTR_Exception("CheckCRC: Invalid response length", 3);
+                throw new TTR_Exception("CheckCRC: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
         }
 
         crc.ParseDeviceCRC(Data);
@@ -532,7 +532,7 @@ public partial class SensorDevice : sdcomm
         int FlashDataMoveIdx = 0;
 
         if (!connected)
-            throw new TTR_Exception("GetDeviceCal: Device not connected", 13);
+            throw new TTR_Exception("GetDeviceCal: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         // The cached calibration skips all 19 flash reads.
         if (DeviceCache.cal_ok)
@@ -560,7 +560,7 @@ public partial class SensorDevice : sdcomm
         int i;
 
         if (!connected)
-            throw new TTR_Exception("SetDeviceCal: Device not connected", 13);
+            throw new TTR_Exception("SetDeviceCal: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         byte[] CalData= cal.CreateDeviceCal();
 
@@ -601,7 +601,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("GetMonitorInfo: Device not connected", 13);
+            throw new TTR_Exception("GetMonitorInfo: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         // Two 18-byte copies of the monitor info sit next to each other at 0x500. The newer valid
         // copy is chosen by comparing Info_Count.
@@ -650,7 +650,7 @@ public partial class SensorDevice : sdcomm
         T datapage = new T();
 
         if (!connected)
-            throw new TTR_Exception("DownloadFlashDataPage: Device not connected", 13);
+            throw new TTR_Exception("DownloadFlashDataPage: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         // Data pages are numbered from flash page 256, after the pages used for calibration and
         // other areas.
@@ -668,7 +668,7 @@ public partial class SensorDevice : sdcomm
         byte[] buffer = new byte[0];
 
         if (!connected)
-            throw new TTR_Exception("DownloadBufferDataPage: Device not connected", 13);
+            throw new TTR_Exception("DownloadBufferDataPage: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         // The two RAM buffer pages are stored back to back in FRAM at 0x600 and 0x708, 264 bytes
         // each.
@@ -684,7 +684,7 @@ public partial class SensorDevice : sdcomm
   where T : DataPage, new()
     {
         if (!connected)
-            throw new TTR_Exception("DownloadNewestBufferDataPage: Device not connected", 13);
+            throw new TTR_Exception("DownloadNewestBufferDataPage: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         T buffer0 = DownloadBufferDataPage<T>(config, 0);
         T buffer1 = DownloadBufferDataPage<T>(config, 1);
@@ -726,14 +726,14 @@ public partial class SensorDevice : sdcomm
         double ProgressVal;
 
         if (typeof(T) != typeof(RawDataPage) && typeof(T) != typeof(EpochDataPage))
-            throw new TTR_Exception("DownloadDataPages: Unsupported datapage type", 6);
+            throw new TTR_Exception("DownloadDataPages: Unsupported datapage type", TTR_Exception.ERR_INVALIDPARAMETER);
 
         if (!connected)
-            throw new TTR_Exception("DownloadDataPages: Device not connected", 13);
+            throw new TTR_Exception("DownloadDataPages: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         info = GetMonitorInfo();
         if (!info.valid)
-            throw new TTR_Exception("DownloadDataPages: No tracking info", 10);
+            throw new TTR_Exception("DownloadDataPages: No tracking info", TTR_Exception.ERR_DATACORRUPT);
 
         if (typeof(T) == typeof(RawDataPage))
         {
@@ -748,14 +748,14 @@ public partial class SensorDevice : sdcomm
 
         // Any count above the 3840 pages of the ring cannot be valid.
         if (FlashPageCount > 3840)
-            throw new TTR_Exception("DownloadDataPages: Too many pages in flash", 10);
+            throw new TTR_Exception("DownloadDataPages: Too many pages in flash", TTR_Exception.ERR_DATACORRUPT);
 
         // No flash pages and no RAM samples, really shouldn't happen
         if ((FlashPageCount == 0) && (SampleCount == 0)) return retval;
 
         config = GetDeviceConfig();
         if (!config.valid)
-            throw new TTR_Exception("DownloadDataPages: Invalid device configuration", 10);
+            throw new TTR_Exception("DownloadDataPages: Invalid device configuration", TTR_Exception.ERR_DATACORRUPT);
 
         if (typeof(T) == typeof(RawDataPage))
         {
@@ -811,7 +811,7 @@ public partial class SensorDevice : sdcomm
             int LastPageCount = FlashPageCount;
             info = GetMonitorInfo();
             if (!info.valid)
-                throw new TTR_Exception("DownloadDataPages: No tracking info", 10);
+                throw new TTR_Exception("DownloadDataPages: No tracking info", TTR_Exception.ERR_DATACORRUPT);
 
             if (typeof(T) == typeof(RawDataPage))
             {
@@ -838,12 +838,12 @@ public partial class SensorDevice : sdcomm
 
 
             if (FlashPageCount > 3840)
-                throw new TTR_Exception("DownloadDataPages: Too many pages in flash", 10);
+                throw new TTR_Exception("DownloadDataPages: Too many pages in flash", TTR_Exception.ERR_DATACORRUPT);
 
             // A falling count means the device state changed in a way the download cannot follow,
             // so it aborts.
             if (FlashPageCount < LastPageCount)
-                throw new TTR_Exception("DownloadDataPages: Fewer flash pages than last query", 10);
+                throw new TTR_Exception("DownloadDataPages: Fewer flash pages than last query", TTR_Exception.ERR_DATACORRUPT);
 
             if (FlashPageCount == LastPageCount)
             {
@@ -935,7 +935,7 @@ public partial class SensorDevice : sdcomm
             }
             else
             {
-                throw new TTR_Exception("DownloadDataPages: Invalid page order", 10);
+                throw new TTR_Exception("DownloadDataPages: Invalid page order", TTR_Exception.ERR_DATACORRUPT);
             }
 
 
@@ -966,19 +966,19 @@ public partial class SensorDevice : sdcomm
         List<List<RawDataRecord>> data = new List<List<RawDataRecord>>();
 
         if (!connected)
-            throw new TTR_Exception("DownloadRawData: Device not connected", 13);
+            throw new TTR_Exception("DownloadRawData: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         config = GetDeviceConfig();
         if (!config.valid)
-            throw new TTR_Exception("DownloadRawData: Invalid device configuration", 10);
+            throw new TTR_Exception("DownloadRawData: Invalid device configuration", TTR_Exception.ERR_DATACORRUPT);
 
         // Despite its text, this message is raised by DownloadRawData.
         if (!config.Event_Enable)
-            throw new TTR_Exception("DownloadEpochData: Device not configured for Event mode", 17);
+            throw new TTR_Exception("DownloadEpochData: Device not configured for Event mode", TTR_Exception.ERR_INVALIDCONFIG);
 
         InitTime inittime = GetInitTime();
         if (!inittime.valid)
-            throw new TTR_Exception("DownloadRawData: Invalid init timestamp", 10);
+            throw new TTR_Exception("DownloadRawData: Invalid init timestamp", TTR_Exception.ERR_DATACORRUPT);
 
         StartTime = inittime.Time_Date;
 
@@ -1050,7 +1050,7 @@ public partial class SensorDevice : sdcomm
         {
             cal = GetDeviceCal();
             if (!cal.valid)
-                throw new TTR_Exception("DownloadRawData: Invalid device calibration", 10);
+                throw new TTR_Exception("DownloadRawData: Invalid device calibration", TTR_Exception.ERR_DATACORRUPT);
 
 
             foreach (RawDataRecord record in raw)
@@ -1069,7 +1069,7 @@ public partial class SensorDevice : sdcomm
                 {
                     if (TriggerFound)
                     {
-                        throw new TTR_Exception("DownloadRawData: Multiple triggers found in data record", 10);
+                        throw new TTR_Exception("DownloadRawData: Multiple triggers found in data record", TTR_Exception.ERR_DATACORRUPT);
                     }
                     TriggerFound = true;
                 }
@@ -1203,24 +1203,24 @@ public partial class SensorDevice : sdcomm
         bool EpochOverrideUsed = false;
 
         if (!connected)
-            throw new TTR_Exception("DownloadEpochData: Device not connected", 13);
+            throw new TTR_Exception("DownloadEpochData: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         config = GetDeviceConfig();
         if (!config.valid)
-            throw new TTR_Exception("DownloadEpochData: Invalid device configuration", 10);
+            throw new TTR_Exception("DownloadEpochData: Invalid device configuration", TTR_Exception.ERR_DATACORRUPT);
 
         if (!config.Data_Enable)
-            throw new TTR_Exception("DownloadEpochData: Device not configured for Data recorder mode", 17);
+            throw new TTR_Exception("DownloadEpochData: Device not configured for Data recorder mode", TTR_Exception.ERR_INVALIDCONFIG);
 
         InitTime inittime = GetInitTime();
         if (!inittime.valid)
-            throw new TTR_Exception("DownloadRawData: Invalid init timestamp", 10);
+            throw new TTR_Exception("DownloadRawData: Invalid init timestamp", TTR_Exception.ERR_DATACORRUPT);
 
         StartTime = inittime.Time_Date;
 
         stamp = GetTimeStamp();
         if (!stamp.valid)
-            throw new TTR_Exception("DownloadEpochData: Invalid time stamp", 10);
+            throw new TTR_Exception("DownloadEpochData: Invalid time stamp", TTR_Exception.ERR_DATACORRUPT);
 
         pages = DownloadDataPages<EpochDataPage>(prog, ctx);
 
@@ -1302,7 +1302,7 @@ public partial class SensorDevice : sdcomm
         int dataCount = 0;
 
         if (!connected)
-            throw new TTR_Exception("GetEpochDataRecordSample: Device not connected", 13);
+            throw new TTR_Exception("GetEpochDataRecordSample: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         DeviceConfig cfg = GetDeviceConfig();
 
@@ -1318,7 +1318,7 @@ public partial class SensorDevice : sdcomm
         if (Data.Length != 0)
         {
             if (Data.Length != 44)
-                throw new TTR_Exception("GetEpochDataRecordSample: Invalid response length", 3);
+                throw new TTR_Exception("GetEpochDataRecordSample: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
             // Response layout: missed count, record count, 16-bit record size, then the record
             // bytes starting at offset 4.
@@ -1337,7 +1337,7 @@ public partial class SensorDevice : sdcomm
         int missed;
 
         if (!connected)
-            throw new TTR_Exception("GetSamples: Device not connected", 13);
+            throw new TTR_Exception("GetSamples: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         return GetSamples(out missed);
     }
@@ -1346,7 +1346,7 @@ public partial class SensorDevice : sdcomm
     {
 
         if (!connected)
-            throw new TTR_Exception("GetSamples: Device not connected", 13);
+            throw new TTR_Exception("GetSamples: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
 
         DeviceCal cal = GetDeviceCal();
@@ -1363,14 +1363,14 @@ public partial class SensorDevice : sdcomm
         int dataformat = 0;
 
         if (!connected)
-            throw new TTR_Exception("GetSamples: Device not connected", 13);
+            throw new TTR_Exception("GetSamples: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
         ExecuteFunction(57, Packet, ref Data);
 
         hexprint(2, "GetSamples", Data);
 
         if (Data.Length < 6)
-            throw new TTR_Exception("GetSamples: Invalid response length", 3);
+            throw new TTR_Exception("GetSamples: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
         // Header layout: record count, 16-bit missed count, 16-bit temperature, data format, then
         // 5 bytes per record. For example, 3 records need 21 bytes.
@@ -1380,7 +1380,7 @@ public partial class SensorDevice : sdcomm
         dataformat = Data[5];
 
         if (Data.Length != (numRecords * 5) + 6)
-            throw new TTR_Exception("GetSamples: Invalid response length", 3);
+            throw new TTR_Exception("GetSamples: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
         if (numRecords > 0)
         {

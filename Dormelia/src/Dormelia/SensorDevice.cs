@@ -117,7 +117,7 @@ namespace Dormelia {
         public void Connect(uint DeviceType, string SerialNumber, string Password) {
             List<ttrbase.TTRDevice> list = ListDevices();
 
-            if (list.Count==0) throw new ttrbase.TTR_Exception("Connect: No TTR Devices Found", 4);
+            if (list.Count==0) throw new ttrbase.TTR_Exception("Connect: No TTR Devices Found", ttrbase.TTR_Exception.ERR_DEVICENOTFOUND);
 
             foreach (ttrbase.TTRDevice device in list  ) {
 
@@ -126,7 +126,7 @@ namespace Dormelia {
                     return;
                 }
             }
-            throw new ttrbase.TTR_Exception("Connect: Specified TTR Device Not Found", 4);            
+            throw new ttrbase.TTR_Exception("Connect: Specified TTR Device Not Found", ttrbase.TTR_Exception.ERR_DEVICENOTFOUND);            
         }
         public override void Connect(uint DeviceType, string SerialNumber) {
             Connect(DeviceType,SerialNumber,"");
@@ -136,7 +136,7 @@ namespace Dormelia {
         /// </summary>
         public override void Connect() {
             List<ttrbase.TTRDevice> list = ListDevices();
-            if(list.Count==0) throw new ttrbase.TTR_Exception("Connect: No TTR Devices Found", 4);
+            if(list.Count==0) throw new ttrbase.TTR_Exception("Connect: No TTR Devices Found", ttrbase.TTR_Exception.ERR_DEVICENOTFOUND);
             Connect(list[0],"");
         }
         public override void Connect(ttrbase.TTRDevice Device) {
@@ -153,7 +153,7 @@ namespace Dormelia {
                 DeviceCache.flush();
                 if( GetFirmwareVersion() > VERSIONSUPPORT ) {
                     Disconnect();
-                    throw new ttrbase.TTR_Exception("Unsupported firmware version, please update to a newer version of this software", 12);
+                    throw new ttrbase.TTR_Exception("Unsupported firmware version, please update to a newer version of this software", ttrbase.TTR_Exception.ERR_UNSUPPORTED);
                 }
                 if (LockDevice()) {
                     if (!UnlockDevice(Password)) {
@@ -709,7 +709,7 @@ namespace Dormelia {
             // Codes: 0 is success, 1 is an unsupported flash chip, 2 is a verify failure. Anything
             // else is treated as unknown.
             if (response[0] == 2) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Verify Failed", ttrbase.TTR_Exception.ERR_VERIFYFAILED);
-            if (response[0] == 1) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Unsupported Flash Device", 17);
+            if (response[0] == 1) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Unsupported Flash Device", ttrbase.TTR_Exception.ERR_INVALIDCONFIG);
             if (response[0] != 0) throw new ttrbase.TTR_Exception("FLASH_ConfigSectorProtection: Unknown Error", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 		}
 
@@ -731,7 +731,7 @@ namespace Dormelia {
             if (response.Length != 1) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             if (response[0] == 2) return false;
-            if (response[0] == 1) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Unsupported Flash Device", 17);
+            if (response[0] == 1) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Unsupported Flash Device", ttrbase.TTR_Exception.ERR_INVALIDCONFIG);
             if (response[0] != 0) throw new ttrbase.TTR_Exception("FLASH_VerifySectorProtection: Unknown Error", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
 
             return true;
@@ -928,7 +928,7 @@ namespace Dormelia {
             // reported as a calibration failure.
             if (response[0] == 6) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Device Config parameters", ttrbase.TTR_Exception.ERR_INVALIDPARAMETER);
             if (response[0] == 5) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Init Timestamp", ttrbase.TTR_Exception.ERR_INITTIMECRCFAIL);
-            if (response[0] == 4) throw new ttrbase.TTR_Exception("MonitorEnable: Device not erased", 11);
+            if (response[0] == 4) throw new ttrbase.TTR_Exception("MonitorEnable: Device not erased", ttrbase.TTR_Exception.ERR_NOTERASED);
             if (response[0] == 3) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Device Info", ttrbase.TTR_Exception.ERR_INFOCRCFAIL);
             if (response[0] == 2) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Configuration", ttrbase.TTR_Exception.ERR_INVALIDCONFIG);
             if (response[0] !=0) throw new ttrbase.TTR_Exception("MonitorEnable: Invalid Calibration", ttrbase.TTR_Exception.ERR_CALCRCFAIL);

@@ -411,7 +411,7 @@ namespace Dormelia
 					BinaryReader br = new BinaryReader(stream);
 					int SERIAL_VERSION = br.ReadUInt16();
 					if (SERIAL_VERSION != 0 )
-						throw new  TTR_Exception("Deserialize: Unsupported serial stream" ,12);
+						throw new  TTR_Exception("Deserialize: Unsupported serial stream" ,TTR_Exception.ERR_UNSUPPORTED);
 
 					// The read order and widths must match Serialize exactly. Major, minor and
 					// revision read as 0–255 and build as 0–65535.
@@ -451,7 +451,7 @@ namespace Dormelia
 					// The check allows idx+count to equal data.Length, which is an exact fit. A
 					// negative idx or count is not caught here.
 					if (data.Length - idx -count <0)
-						throw new TTR_Exception("StoreData: Invalid Parameter data length" , 6);
+						throw new TTR_Exception("StoreData: Invalid Parameter data length" , TTR_Exception.ERR_INVALIDPARAMETER);
 					Data = new byte [count];
 					Array.Copy(data , idx , Data , 0 , count);
 
@@ -513,14 +513,14 @@ namespace Dormelia
 			DeviceIdentify devid = new DeviceIdentify();
 
 			if (! connected) 
-				throw new ttrbase.TTR_Exception ("Identify: Device not connected" , 13);
+				throw new ttrbase.TTR_Exception ("Identify: Device not connected" , ttrbase.TTR_Exception.ERR_NOTCONNECTED);
   
 			ExecuteFunction(CMD_IDENTIFY , Data , ref Resp );
 			hexprint(2,"Identify",Resp);
 			// The reply must be exactly 40 bytes before it is parsed, which matches the fixed
 			// record size parsing expects.
 			if (Resp.Length != 40)
-				throw new TTR_Exception("Identify: Invalid response length" , 3);
+				throw new TTR_Exception("Identify: Invalid response length" , TTR_Exception.ERR_INVALIDRESPONSE);
 
 			devid.ParseDeviceIdentify(Resp);
 
@@ -542,7 +542,7 @@ namespace Dormelia
 			byte[] Resp = new byte[0] ;
  
 			if (! connected) 
-				throw new ttrbase.TTR_Exception ("Protocol: Device not connected",13 );
+				throw new ttrbase.TTR_Exception ("Protocol: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED );
   
 			ExecuteFunction(CMD_PROTOCOL , Data , ref Resp );
 			hexprint(2,"Protocol",Resp);
@@ -550,7 +550,7 @@ namespace Dormelia
 			// The reply carries exactly two bytes, major then minor. The values are only returned,
 			// not compared against anything here.
 			if (Resp.Length != 2)
-				throw new TTR_Exception("Protocol: Invalid response length" , 3 );
+				throw new TTR_Exception("Protocol: Invalid response length" , TTR_Exception.ERR_INVALIDRESPONSE );
 
   
 			Major = Resp[0];
@@ -567,13 +567,13 @@ namespace Dormelia
 			byte[] Resp = new byte[0] ;
   
 			if (! connected) 
-				throw new ttrbase.TTR_Exception ("Annonunce: Device not connected" , 13);
+				throw new ttrbase.TTR_Exception ("Annonunce: Device not connected" , ttrbase.TTR_Exception.ERR_NOTCONNECTED);
   
 			ExecuteFunction(CMD_ANNOUNCE , Data , ref Resp );
 			hexprint(2,"Annonunce",Resp);
 			// Announce must answer with an empty payload. Any data is treated as an invalid reply.
 			if (Resp.Length != 0)
-				throw new TTR_Exception("Annonunce: Invalid response length" , 3 );
+				throw new TTR_Exception("Annonunce: Invalid response length" , TTR_Exception.ERR_INVALIDRESPONSE );
 
 		}
 
@@ -583,7 +583,7 @@ namespace Dormelia
 		public void Ping() 
 		{
 			if (! connected) 
-				throw new ttrbase.TTR_Exception ("Ping: Device not connected", 13 );
+				throw new ttrbase.TTR_Exception ("Ping: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED );
 			// This ping sends no data and does not inspect the reply. Only the frame and
 			// function-code checks in ExecuteFunction apply.
 			ExecuteFunction(CMD_PING) ;
@@ -597,7 +597,7 @@ namespace Dormelia
 		{
 			byte[] Resp = new byte[0] ;
 			if (! connected) 
-				throw new ttrbase.TTR_Exception ("Ping: Device not connected", 13 );
+				throw new ttrbase.TTR_Exception ("Ping: Device not connected", ttrbase.TTR_Exception.ERR_NOTCONNECTED );
 
 			ExecuteFunction(CMD_PING , testdata ,ref Resp ) ;
 			hexprint(2,"Ping",Resp);
@@ -605,12 +605,12 @@ namespace Dormelia
 			// The device must echo the test data back byte for byte, in length and content. A null
 			// testdata throws before anything is sent.
 			if (Resp.Length != testdata.Length	)
-				throw new TTR_Exception("Ping: Response length did not match sent data length", 3);
+				throw new TTR_Exception("Ping: Response length did not match sent data length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			for(int i = 0 ; i< testdata.Length ; i++)
 			{
 				if (Resp[i]!= testdata[i])
-					throw new TTR_Exception("Ping: Response data did not match sent data", 3);
+					throw new TTR_Exception("Ping: Response data did not match sent data", TTR_Exception.ERR_INVALIDRESPONSE);
 			}
 		}
 
@@ -662,7 +662,7 @@ namespace Dormelia
 			byte [] buffer = new byte [inpara.Length + 3] ;
 
 			if (!connected) 
-				throw new ttrbase.TTR_Exception("ExecuteFunction: Device not connected" , 13 ) ;
+				throw new ttrbase.TTR_Exception("ExecuteFunction: Device not connected" , ttrbase.TTR_Exception.ERR_NOTCONNECTED ) ;
 
 			// setup header    
 			buffer[0]= function;
@@ -682,9 +682,9 @@ namespace Dormelia
 			// The response has the same 3-byte header of function code and length. The length
 			// field is not checked against the data that actually arrived.
 			if (outpara.Length <3)
-				throw new TTR_Exception("ExecuteFunction: Device Send Invalid Response(Short Frame)" , 3 );
+				throw new TTR_Exception("ExecuteFunction: Device Send Invalid Response(Short Frame)" , TTR_Exception.ERR_INVALIDRESPONSE );
 			if (outpara[0] != function  )
-				throw new TTR_Exception("ExecuteFunction: Device Send Invalid Response(function mismatch)" , 3 );
+				throw new TTR_Exception("ExecuteFunction: Device Send Invalid Response(function mismatch)" , TTR_Exception.ERR_INVALIDRESPONSE );
 
 			// Strip Header 
 			Array.Copy(outpara , 3  ,outpara , 0 , outpara.Length-3);
@@ -703,7 +703,7 @@ namespace Dormelia
 			int numtries = numretries;
 			int status = 0;
 			if (! connected) 
-				throw new ttrbase.TTR_Exception ("ReceiveResponse: Device not connected",13);
+				throw new ttrbase.TTR_Exception ("ReceiveResponse: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
 			do 
 			{
 				status = ReceiveFrameWS(ref Response);
@@ -722,7 +722,7 @@ namespace Dormelia
 			} while (numtries >0 ) ;
 			// summorize the final status
 			if (status != 0)
-				throw new TTR_Exception("ReceiveResponse: Timeout waiting for response from device" , 2 );
+				throw new TTR_Exception("ReceiveResponse: Timeout waiting for response from device" , TTR_Exception.ERR_TIMEOUT );
 
 		}
 
@@ -758,7 +758,7 @@ namespace Dormelia
 						// device is locked cannot make any further communications , need to 
 						// unlock with a valid password
 					case CMD_LOCKED:
-						throw new TTR_Exception("Device Locked, unlock with proper password" , 9);
+						throw new TTR_Exception("Device Locked, unlock with proper password" , TTR_Exception.ERR_LOCKED);
 					default:
 						working = false;
 						break;
@@ -917,7 +917,7 @@ namespace Dormelia
 			byte sendbyte = 0;
     
 			if (!connected)
-				throw new ttrbase.TTR_Exception("SendCommand: Device not connected" , 13 );
+				throw new ttrbase.TTR_Exception("SendCommand: Device not connected" , ttrbase.TTR_Exception.ERR_NOTCONNECTED );
 
   
 			// The worst case is every byte stuffed to two bytes, command and checksum alike, plus
