@@ -27,7 +27,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_CURRENT_SAMPLE, CmdData, ref RespData);
-			hexprint(2, "GetSamples", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "GetSamples", RespData);
 
 			// process the response
 			if (RespData.Length != 6)
@@ -59,7 +59,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_STREAMING_ENABLE, CmdData, ref RespData);
-			hexprint(2, "SampleStreamingEnable", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "SampleStreamingEnable", RespData);
 
 			// process the response
 			if (RespData.Length != 1)
@@ -88,7 +88,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_SIMULATE_SAMPLES_ENABLE, CmdData, ref RespData);
-			hexprint(2, "SimulateSamplesEnable", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "SimulateSamplesEnable", RespData);
 
 			// process the response
 			if (RespData.Length != 0)
@@ -110,7 +110,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_GET_SIMULATE_SAMPLES_ENABLE, CmdData, ref RespData);
-			hexprint(2, "GetSimulateSamplesEnable", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "GetSimulateSamplesEnable", RespData);
 
 			// process the response
 			if (RespData.Length != 1)
@@ -156,7 +156,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_SIMULATE_SAMPLES, CmdData.ToArray(), ref RespData);
-			hexprint(2, "SimulateSamples", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "SimulateSamples", RespData);
 
 			// process the response
 			if (RespData.Length != 1)
@@ -196,7 +196,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_SIMULATE_TEMPERATURE, CmdData, ref RespData);
-			hexprint(2, "SimulateTemperature", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "SimulateTemperature", RespData);
 
 			// process the response
 			if (RespData.Length != 0)
@@ -218,7 +218,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_GET_SIMULATE_TEMPERATURE, CmdData, ref RespData);
-			hexprint(2, "GetSimulateTemperature", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "GetSimulateTemperature", RespData);
 
 			// process the response
 			if (RespData.Length != 3)
@@ -250,7 +250,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_SAMPLE_FRONT_END, CmdData, ref RespData);
-			hexprint(2, "GetSampleFrontEnd", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "GetSampleFrontEnd", RespData);
 
 			// process the response
 			if (RespData.Length != 20)
@@ -279,7 +279,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_SAMPLE_BUFFER_INFO, CmdData, ref RespData);
-			hexprint(2, "GetSampleBufferInfo", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "GetSampleBufferInfo", RespData);
 
 			// process the response
 			if (RespData.Length != 8)
@@ -325,7 +325,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_VBAT, new byte[0], ref RespData);
-			hexprint(2, "GetVBat", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "GetVBat", RespData);
 
 			// process the response
 			if (RespData.Length != 2)
@@ -374,7 +374,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_ALERT, CmdData, ref RespData);
-			hexprint(2, "GetAlerts", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "GetAlerts", RespData);
 
 			// process the response
 			if (RespData.Length != 6)
@@ -407,7 +407,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_PASSWORD, CmdData, ref RespData);
-			hexprint(2, "GetLockStatus", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "GetLockStatus", RespData);
 
 			// process the response
 			if (RespData.Length != 1)
@@ -433,7 +433,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_PASSWORD, CmdData, ref RespData);
-			hexprint(2, "LockDevice", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "LockDevice", RespData);
 
 			// process the response
 			if (RespData.Length != 1)
@@ -473,7 +473,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_PASSWORD, CmdData, ref RespData);
-			hexprint(2, "UnlockDevice", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "UnlockDevice", RespData);
 
 			// process the response
 			if (RespData.Length != 1)
@@ -505,7 +505,7 @@ namespace Dormelia
 
 			// send the command
 			ExecuteFunction(CMD_ERASE_DATA, CmdData, ref RespData);
-			hexprint(2, "EraseData", RespData);
+			hexprint(KERNEL_DEBUG_LEVEL_2, "EraseData", RespData);
 
 			// process the response
 			if (RespData.Length != 0)

@@ -39,8 +39,8 @@ public partial class SensorDevice : sdcomm
             // data.Length - bytes_to_write is the offset of the first byte not yet sent.
             Array.Copy(data, data.Length - bytes_to_write, p, 2, i);
             
-            ExecuteFunction(21, p, ref buffer);
-            hexprint(2, "Fram_Write", buffer);
+            ExecuteFunction(CMD_FRAM_WRITE, p, ref buffer);
+            hexprint(KERNEL_DEBUG_LEVEL_2, "Fram_Write", buffer);
 
             if (buffer.Length != 1)
                 throw new TTR_Exception("Fram_Write: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
@@ -63,8 +63,8 @@ public partial class SensorDevice : sdcomm
         if (!connected)
             throw new TTR_Exception("Fram_Read_SR: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
-        ExecuteFunction(43, p, ref buffer);
-        hexprint(2, "Fram_Read_SR", buffer);
+        ExecuteFunction(CMD_FRAM_READSR, p, ref buffer);
+        hexprint(KERNEL_DEBUG_LEVEL_2, "Fram_Read_SR", buffer);
 
         if (buffer.Length != 1)
             throw new TTR_Exception("Fram_Read_SR: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
@@ -83,8 +83,8 @@ public partial class SensorDevice : sdcomm
 
         p[0] = data;
 
-        ExecuteFunction(44, p, ref buffer);
-        hexprint(2, "Fram_Write_SR", buffer);
+        ExecuteFunction(CMD_FRAM_WRITESR, p, ref buffer);
+        hexprint(KERNEL_DEBUG_LEVEL_2, "Fram_Write_SR", buffer);
 
         // This command is acknowledged with an empty response, unlike Fram_Write, which returns
         // one status byte.
@@ -104,7 +104,7 @@ public partial class SensorDevice : sdcomm
 
         // The 19 bytes are 1 enabled byte, 16 password bytes and 2 CRC bytes, matching the layout
         // SetDevicePassword writes.
-        Fram_Read(0x900, 19, ref buffer);
+        Fram_Read(FRAM_PASSWORD_BASE, 19, ref buffer);
         dp.ParseDevicePassword(buffer);
 
         return dp;
@@ -124,7 +124,7 @@ public partial class SensorDevice : sdcomm
         // ToArrayCRC appends a CRC to the enabled byte and the password, making 19 bytes in total.
         byte[] data = cmd.ToArrayCRC();
 
-        Fram_Write(0x900, data);
+        Fram_Write(FRAM_PASSWORD_BASE, data);
     }
 
 
@@ -138,7 +138,7 @@ public partial class SensorDevice : sdcomm
         if (!connected)
             throw new TTR_Exception("GetTimeStamp: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
-        Fram_Read(0x480, 8, ref buffer);
+        Fram_Read(FRAM_TIMESTAMP_BASE, 8, ref buffer);
         timestamp.ParseTimeStamp(buffer);
 
         return timestamp;
@@ -151,7 +151,7 @@ public partial class SensorDevice : sdcomm
         if (!connected)
             throw new TTR_Exception("GetInitTime: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
-        Fram_Read(0x400, 98, ref buffer);
+        Fram_Read(FRAM_INITTIME_BASE, 98, ref buffer);
         inittime.ParseInitTime(buffer);
 
         return inittime;
@@ -172,7 +172,7 @@ public partial class SensorDevice : sdcomm
         if (DeviceCache.info_ok)
             return DeviceCache.info;
 
-        Fram_Read(0x1800, 71, ref buffer);
+        Fram_Read(FRAM_DEVINFO_BASE, 71, ref buffer);
         devinfo.ParseDeviceInfo(buffer);
         DeviceCache.info = devinfo;
 
@@ -191,7 +191,7 @@ public partial class SensorDevice : sdcomm
         // instead of holding info the device never received.
         DeviceCache.info_flush();
 
-        Fram_Write(0x1800, data);
+        Fram_Write(FRAM_DEVINFO_BASE, data);
         // The write succeeded, so the cached copy is what the device now holds.
         info.valid = true;
         DeviceCache.info = info;
@@ -225,7 +225,7 @@ public partial class SensorDevice : sdcomm
         if (DeviceCache.caps_ok)
             return DeviceCache.caps;
 
-        Fram_Read(0x1900, 8, ref buffer);
+        Fram_Read(FRAM_DEVCAPS_BASE, 8, ref buffer);
         caps.ParseDeviceCaps(buffer);
         DeviceCache.caps = caps;
 
@@ -242,7 +242,7 @@ public partial class SensorDevice : sdcomm
         // Flushing first means a failed write leaves no stale caps in the cache.
         DeviceCache.caps_flush();
 
-        Fram_Write(0x1900, data);
+        Fram_Write(FRAM_DEVCAPS_BASE, data);
         // The write succeeded, so the cached copy is what the device now holds.
         caps.valid = true;
         DeviceCache.caps = caps;
@@ -288,7 +288,7 @@ public partial class SensorDevice : sdcomm
         if (DeviceCache.config_ok)
             return DeviceCache.config;
 
-        Fram_Read(0, 431, ref buffer);
+        Fram_Read(FRAM_CONFIG_BASE, 431, ref buffer);
         config.ParseDeviceConfig(buffer);
         DeviceCache.config = config;
 
@@ -304,7 +304,7 @@ public partial class SensorDevice : sdcomm
         // Flush before writing so a failed write cannot leave the new config cached.
         DeviceCache.config_flush();
 
-        Fram_Write(0, data);
+        Fram_Write(FRAM_CONFIG_BASE, data);
         // The write succeeded, so the cached copy is what the device now holds.
         config.valid = true;
         DeviceCache.config = config;
@@ -325,7 +325,7 @@ public partial class SensorDevice : sdcomm
         if (!connected)
             throw new TTR_Exception("GetScratchPad: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
-        Fram_Read(0x1400, 1024, ref buffer);
+        Fram_Read(FRAM_SCRATCH_BASE, 1024, ref buffer);
 
         // The scratch pad is 1024 bytes: a 2-byte CRC followed by 1022 payload bytes. A CRC
         // mismatch returns an empty array, not an exception.
@@ -372,7 +372,7 @@ public partial class SensorDevice : sdcomm
         buffer[0] = (byte)((crc >> 8) & 0xFF);
         buffer[1] = (byte)(crc & 0xFF);
 
-        Fram_Write(0x1400, buffer);
+        Fram_Write(FRAM_SCRATCH_BASE, buffer);
     }
 
     public void EraseScratchPad()
@@ -417,9 +417,9 @@ public partial class SensorDevice : sdcomm
         if (!connected)
             throw new TTR_Exception("GetTemperature: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
-        ExecuteFunction(26, Packet, ref Data);
+        ExecuteFunction(CMD_TEMPERATURE, Packet, ref Data);
 
-        hexprint(2, "Get_Temperature", Data);
+        hexprint(KERNEL_DEBUG_LEVEL_2, "Get_Temperature", Data);
 
         if (Data.Length != 2)
             throw new TTR_Exception("Get_Temperature: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
@@ -439,9 +439,9 @@ public partial class SensorDevice : sdcomm
 
         Packet[0] = (byte)(Enable ? (byte)1 : (byte)0);
 
-        ExecuteFunction(62, Packet, ref Data);
+        ExecuteFunction(CMD_FILT_LP_ENABLE, Packet, ref Data);
 
-        hexprint(2, "SetFilterLPEnable", Data);
+        hexprint(KERNEL_DEBUG_LEVEL_2, "SetFilterLPEnable", Data);
 
         if (Data.Length != 0)
             throw new TTR_Exception("SetFilterLPEnable: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
@@ -455,9 +455,9 @@ public partial class SensorDevice : sdcomm
         if (!connected)
             throw new TTR_Exception("GetFilterLPEnable: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
-        ExecuteFunction(63, Packet, ref Data);
+        ExecuteFunction(CMD_GET_FILT_LP_ENABLE, Packet, ref Data);
 
-        hexprint(2, "GetFilterLPEnable", Data);
+        hexprint(KERNEL_DEBUG_LEVEL_2, "GetFilterLPEnable", Data);
 
         if (Data.Length != 1)
             throw new TTR_Exception("GetFilterLPEnable: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
@@ -475,9 +475,9 @@ public partial class SensorDevice : sdcomm
 
         Packet[0] = (byte)(Sleep ? (byte)1 : (byte)0);
 
-        ExecuteFunction(56, Packet, ref Data);
+        ExecuteFunction(CMD_ACCEL_SLEEP, Packet, ref Data);
 
-        hexprint(2, "SetAccelSleep", Data);
+        hexprint(KERNEL_DEBUG_LEVEL_2, "SetAccelSleep", Data);
 
         if (Data.Length != 1)
             throw new TTR_Exception("SetAccelSleep: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
@@ -496,9 +496,9 @@ public partial class SensorDevice : sdcomm
 
 
 
-        ExecuteFunction(34, Packet, ref Data);
+        ExecuteFunction(CMD_CHECK_CRC, Packet, ref Data);
 
-        hexprint(2, "CheckCRC", Data);
+        hexprint(KERNEL_DEBUG_LEVEL_2, "CheckCRC", Data);
 
         // Firmware older than 0.5.4 returns 10 bytes. A zero byte is appended here so that
         // ParseDeviceCRC always receives 11 bytes.
@@ -605,7 +605,7 @@ public partial class SensorDevice : sdcomm
 
         // Two 18-byte copies of the monitor info sit next to each other at 0x500. The newer valid
         // copy is chosen by comparing Info_Count.
-        Fram_Read(0x500, 36, ref buffer);
+        Fram_Read(FRAM_TRACKINFO_BASE, 36, ref buffer);
         info_1.ParseMonitorInfo(buffer, 0);
         info_2.ParseMonitorInfo(buffer, 18);
 
@@ -672,7 +672,7 @@ public partial class SensorDevice : sdcomm
 
         // The two RAM buffer pages are stored back to back in FRAM at 0x600 and 0x708, 264 bytes
         // each.
-        Fram_Read(0x600 + (page * 264), 264, ref buffer);
+        Fram_Read(FRAM_PAGEBUFFER_BASE + (page * 264), 264, ref buffer);
 
         datapage.ParseDataPage(config, buffer, 0);
 
@@ -1309,9 +1309,9 @@ public partial class SensorDevice : sdcomm
         missed = 0;
         recordsize = 0;
 
-        ExecuteFunction(19, Packet, ref Data);
+        ExecuteFunction(CMD_DATA_RECORD, Packet, ref Data);
 
-        hexprint(2, "GetEpochDataRecordSample", Data);
+        hexprint(KERNEL_DEBUG_LEVEL_2, "GetEpochDataRecordSample", Data);
 
         // An empty response is not an error. It returns a blank record with missed and recordsize
         // set to 0.
@@ -1365,9 +1365,9 @@ public partial class SensorDevice : sdcomm
         if (!connected)
             throw new TTR_Exception("GetSamples: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
-        ExecuteFunction(57, Packet, ref Data);
+        ExecuteFunction(CMD_STREAM_SAMPLES, Packet, ref Data);
 
-        hexprint(2, "GetSamples", Data);
+        hexprint(KERNEL_DEBUG_LEVEL_2, "GetSamples", Data);
 
         if (Data.Length < 6)
             throw new TTR_Exception("GetSamples: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
