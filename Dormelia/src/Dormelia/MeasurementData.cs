@@ -20,7 +20,7 @@ public partial class SensorDevice : sdcomm {
             // MeasurementLength.
             switch (Measurement)
             {
-                case 1:
+                case MEASUREMENTDATA_EPOCH:
                     // X4 prints the flags as four upper-case hex digits padded with zeros, so 10
                     // prints as 000A. ToCSVString uses the same format, so the CSV column holds
                     // hex text, not a decimal number.
@@ -33,7 +33,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("Epoch_Record_Size      = {0}\n", Epoch_Record_Size);
                     Data += string.Format("Epoch_First_Sample     = {0}\n", Epoch_First_Sample);
                     break;
-                case 2:
+                case MEASUREMENTDATA_XAS:
                     Data += string.Format("XAS_Epoch_Value           = {0}\n", XAS_Epoch_Value);
                     Data += string.Format("XAS_Epoch_Servo_Level     = {0}\n", XAS_Epoch_Servo_Level);
                     Data += string.Format("XAS_Epoch_Sum             = {0}\n", XAS_Epoch_Sum);
@@ -44,7 +44,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("XAS_Epoch_TC_Min_Duration = {0}\n", XAS_Epoch_TC_Min_Duration);
                     Data += string.Format("XAS_Epoch_TC_Count        = {0}\n", XAS_Epoch_TC_Count);
                     break;
-                case 3:
+                case MEASUREMENTDATA_YAS:
                     Data += string.Format("YAS_Epoch_Value           = {0}\n", YAS_Epoch_Value);
                     Data += string.Format("YAS_Epoch_Servo_Level     = {0}\n", YAS_Epoch_Servo_Level);
                     Data += string.Format("YAS_Epoch_Sum             = {0}\n", YAS_Epoch_Sum);
@@ -55,7 +55,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("YAS_Epoch_TC_Min_Duration = {0}\n", YAS_Epoch_TC_Min_Duration);
                     Data += string.Format("YAS_Epoch_TC_Count        = {0}\n", YAS_Epoch_TC_Count);
                     break;
-                case 4:
+                case MEASUREMENTDATA_ZAS:
                     Data += string.Format("ZAS_Epoch_Value           = {0}\n", ZAS_Epoch_Value);
                     Data += string.Format("ZAS_Epoch_Servo_Level     = {0}\n", ZAS_Epoch_Servo_Level);
                     Data += string.Format("ZAS_Epoch_Sum             = {0}\n", ZAS_Epoch_Sum);
@@ -66,7 +66,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("ZAS_Epoch_TC_Min_Duration = {0}\n", ZAS_Epoch_TC_Min_Duration);
                     Data += string.Format("ZAS_Epoch_TC_Count        = {0}\n", ZAS_Epoch_TC_Count);
                     break;
-                case 5:
+                case MEASUREMENTDATA_VM:
                     Data += string.Format("VM_Epoch_AccelV      = {0}\n", VM_Epoch_AccelV);
                     Data += string.Format("VM_Epoch_Max         = {0}\n", VM_Epoch_Max);
                     Data += string.Format("VM_Epoch_Sum         = {0}\n", VM_Epoch_Sum);
@@ -74,7 +74,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("VM_Epoch_TC_Duration = {0}\n", VM_Epoch_TC_Duration);
                     Data += string.Format("VM_Epoch_TC_Count    = {0}\n", VM_Epoch_TC_Count);
                     break;
-                case 6:
+                case MEASUREMENTDATA_ORT:
                     Data += string.Format("ORT_Epoch_Sample_XLP_G = {0}\n", ORT_Epoch_Sample_XLP_G);
                     Data += string.Format("ORT_Epoch_Sample_YLP_G = {0}\n", ORT_Epoch_Sample_YLP_G);
                     Data += string.Format("ORT_Epoch_Sample_ZLP_G = {0}\n", ORT_Epoch_Sample_ZLP_G);
@@ -88,13 +88,13 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("ORT_Epoch_Durration    = {0}\n", ORT_Epoch_Durration);
                     break;
 
-                case 7:
+                case MEASUREMENTDATA_NZG:
                     Data += string.Format("NZG_Epoch_Durration    = {0}\n", NZG_Epoch_Durration);
                     Data += string.Format("NZG_Epoch_Count        = {0}\n", NZG_Epoch_Count);
                     Data += string.Format("NZG_Epoch_MaxDurration = {0}\n", NZG_Epoch_MaxDurration);
                     break;
 
-                case 8:
+                case MEASUREMENTDATA_PW:
                     Data += string.Format("PW_Epoch_AccelV            = {0}\n", PW_Epoch_AccelV);
                     Data += string.Format("PW_Epoch_NZG_Durration     = {0}\n", PW_Epoch_NZG_Durration);
                     Data += string.Format("PW_Epoch_NZG_Time          = {0}\n", PW_Epoch_NZG_Time);
@@ -114,19 +114,19 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("PW_Epoch_Sig_NZG_Accociate = {0}\n", PW_Epoch_Sig_NZG_Accociate);
                     break;
 
-                case 9:
+                case MEASUREMENTDATA_TEMP:
                     Data += "No Measurement Data";
                     break;
 
-                case 10:
+                case MEASUREMENTDATA_BUTTON:
                     Data += "No Measurement Data";
                     break;
 
-                case 11:
+                case MEASUREMENTDATA_VBAT:
                     Data += "No Measurement Data";
                     break;
 
-                case 12:
+                case MEASUREMENTDATA_CALIBRATION:
                     Data += string.Format("X_Offset = {0}\n", X_Offset);
                     Data += string.Format("Y_Offset = {0}\n", Y_Offset);
                     Data += string.Format("Z_Offset = {0}\n", Z_Offset);
@@ -135,7 +135,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("Z_Slope  = {0}\n", Z_Slope);
                     break;
 
-                case 13:
+                case MEASUREMENTDATA_EVENT:
                     Data += string.Format("ER_Event_Start_Time       = {0}\n", ER_Event_Start_Time);
                     Data += string.Format("ER_Event_Start_Ticks      = {0}\n", ER_Event_Start_Ticks);
                     Data += string.Format("ER_Event_Trigered         = {0}\n", ER_Event_Trigered);
@@ -147,7 +147,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("ER_Event_PreBuffer_Tail   = {0}\n", ER_Event_PreBuffer_Tail);
                     break;
 
-                case 14:
+                case MEASUREMENTDATA_EVENTBUFFER_X:
                     // Prints one line per element with its index. An empty array adds nothing, so
                     // the result is an empty string, not a placeholder.
                     for (int i = 0; i < ER_Event_PreBuffer_X.Length; i++)
@@ -156,14 +156,14 @@ public partial class SensorDevice : sdcomm {
                     }
                     break;
 
-                case 15:
+                case MEASUREMENTDATA_EVENTBUFFER_Y:
                     for (int i = 0; i < ER_Event_PreBuffer_Y.Length; i++)
                     {
                         Data += string.Format("g_ER_Event_PreBuffer_Y[{0}] = {1}\n", i, ER_Event_PreBuffer_Y[i]);
                     }
                     break;
 
-                case 16:
+                case MEASUREMENTDATA_EVENTBUFFER_Z:
                     for (int i = 0; i < ER_Event_PreBuffer_Z.Length; i++)
                     {
                         Data += string.Format("g_ER_Event_PreBuffer_Z[{0}] = {1}\n", i, ER_Event_PreBuffer_Z[i]);
@@ -190,7 +190,7 @@ public partial class SensorDevice : sdcomm {
             // CSVHeader must cover the same numbers.
             switch (Measurement)
             {
-                case 1:
+                case MEASUREMENTDATA_EPOCH:
                     // Same X4 hex format as in ToString, so both outputs show the flags
                     // identically.
                     Data += string.Format("{0:X4},", Alert_Flags1);
@@ -202,7 +202,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("{0},", Epoch_Record_Size);
                     Data += string.Format("{0}", Epoch_First_Sample);
                     break;
-                case 2:
+                case MEASUREMENTDATA_XAS:
                     Data += string.Format("{0},", XAS_Epoch_Value);
                     Data += string.Format("{0},", XAS_Epoch_Servo_Level);
                     Data += string.Format("{0},", XAS_Epoch_Sum);
@@ -213,7 +213,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("{0},", XAS_Epoch_TC_Min_Duration);
                     Data += string.Format("{0}", XAS_Epoch_TC_Count);
                     break;
-                case 3:
+                case MEASUREMENTDATA_YAS:
                     Data += string.Format("{0},", YAS_Epoch_Value);
                     Data += string.Format("{0},", YAS_Epoch_Servo_Level);
                     Data += string.Format("{0},", YAS_Epoch_Sum);
@@ -224,7 +224,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("{0},", YAS_Epoch_TC_Min_Duration);
                     Data += string.Format("{0}", YAS_Epoch_TC_Count);
                     break;
-                case 4:
+                case MEASUREMENTDATA_ZAS:
                     Data += string.Format("{0},", ZAS_Epoch_Value);
                     Data += string.Format("{0},", ZAS_Epoch_Servo_Level);
                     Data += string.Format("{0},", ZAS_Epoch_Sum);
@@ -235,7 +235,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("{0},", ZAS_Epoch_TC_Min_Duration);
                     Data += string.Format("{0}", ZAS_Epoch_TC_Count);
                     break;
-                case 5:
+                case MEASUREMENTDATA_VM:
                     Data += string.Format("{0},", VM_Epoch_AccelV);
                     Data += string.Format("{0},", VM_Epoch_Max);
                     Data += string.Format("{0},", VM_Epoch_Sum);
@@ -243,7 +243,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("{0},", VM_Epoch_TC_Duration);
                     Data += string.Format("{0}", VM_Epoch_TC_Count);
                     break;
-                case 6:
+                case MEASUREMENTDATA_ORT:
                     Data += string.Format("{0},", ORT_Epoch_Sample_XLP_G);
                     Data += string.Format("{0},", ORT_Epoch_Sample_YLP_G);
                     Data += string.Format("{0},", ORT_Epoch_Sample_ZLP_G);
@@ -256,12 +256,12 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("{0},", ORT_Epoch_First.OrtString());
                     Data += string.Format("{0}", ORT_Epoch_Durration);
                     break;
-                case 7:
+                case MEASUREMENTDATA_NZG:
                     Data += string.Format("{0},", NZG_Epoch_Durration);
                     Data += string.Format("{0},", NZG_Epoch_Count);
                     Data += string.Format("{0}", NZG_Epoch_MaxDurration);
                     break;
-                case 8:
+                case MEASUREMENTDATA_PW:
                     Data += string.Format("{0},", PW_Epoch_AccelV);
                     Data += string.Format("{0},", PW_Epoch_NZG_Durration);
                     Data += string.Format("{0},", PW_Epoch_NZG_Time);
@@ -281,22 +281,22 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("{0}", PW_Epoch_Sig_NZG_Accociate);
                     break;
 
-                case 9:
+                case MEASUREMENTDATA_TEMP:
                     // Cases 9 to 11 and default put a single text field in the row. Their matching
                     // CSVHeader entry is the same text, so header and row still have one field
                     // each.
                     Data += "No Measurement Data";
                     break;
 
-                case 10:
+                case MEASUREMENTDATA_BUTTON:
                     Data += "No Measurement Data";
                     break;
 
-                case 11:
+                case MEASUREMENTDATA_VBAT:
                     Data += "No Measurement Data";
                     break;
 
-                case 12:
+                case MEASUREMENTDATA_CALIBRATION:
                     Data += string.Format("{0},", X_Offset);
                     Data += string.Format("{0},", Y_Offset);
                     Data += string.Format("{0},", Z_Offset);
@@ -305,7 +305,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("{0}", Z_Slope);
                     break;
 
-                case 13:
+                case MEASUREMENTDATA_EVENT:
                     Data += string.Format("{0},", ER_Event_Start_Time);
                     Data += string.Format("{0},", ER_Event_Start_Ticks);
                     Data += string.Format("{0},", ER_Event_Trigered);
@@ -317,7 +317,7 @@ public partial class SensorDevice : sdcomm {
                     Data += string.Format("{0}", ER_Event_PreBuffer_Tail);
                     break;
 
-                case 14:
+                case MEASUREMENTDATA_EVENTBUFFER_X:
                     // Values are comma-joined with no trailing comma. An empty array yields an
                     // empty row.
                     for (int i = 0; i < ER_Event_PreBuffer_X.Length; i++)
@@ -329,7 +329,7 @@ public partial class SensorDevice : sdcomm {
                             Data += ",";
                     }
                     break;
-                case 15:
+                case MEASUREMENTDATA_EVENTBUFFER_Y:
                     for (int i = 0; i < ER_Event_PreBuffer_Y.Length; i++)
                     {
                         Data += string.Format("{0}", ER_Event_PreBuffer_Y[i]);
@@ -338,7 +338,7 @@ public partial class SensorDevice : sdcomm {
                     }
                     break;
 
-                case 16:
+                case MEASUREMENTDATA_EVENTBUFFER_Z:
                     for (int i = 0; i < ER_Event_PreBuffer_Z.Length; i++)
                     {
                         Data += string.Format("{0}", ER_Event_PreBuffer_Z[i]);
@@ -366,55 +366,55 @@ public partial class SensorDevice : sdcomm {
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             switch (Meas)
             {
-                case 1:
+                case MEASUREMENTDATA_EPOCH:
                     // The order of these names must match the field order written for case 1 in
                     // ToCSVString.
                     Data = "Alert_Flags1, Alert_Flags2, Epoch_Count, Epoch_Sample_Count, Epoch_Data_Buffer_Byte, Epoch_Data_Buffer_Bit, Epoch_Record_Size, Epoch_First_Sample";
                     break;
-                case 2:
+                case MEASUREMENTDATA_XAS:
                     Data = "XAS_Epoch_Value, XAS_Epoch_Servo_Level, XAS_Epoch_Sum, XAS_Epoch_Average, XAS_Epoch_Min, XAS_Epoch_Max, XAS_Epoch_TC_Max_Duration, XAS_Epoch_TC_Min_Duration, XAS_Epoch_TC_Count";
                     break;
-                case 3:
+                case MEASUREMENTDATA_YAS:
                     Data = "YAS_Epoch_Value, YAS_Epoch_Servo_Level, YAS_Epoch_Sum, YAS_Epoch_Average, YAS_Epoch_Min, YAS_Epoch_Max, YAS_Epoch_TC_Max_Duration, YAS_Epoch_TC_Min_Duration, YAS_Epoch_TC_Count";
                     break;
-                case 4:
+                case MEASUREMENTDATA_ZAS:
                     Data = "ZAS_Epoch_Value, ZAS_Epoch_Servo_Level, ZAS_Epoch_Sum, ZAS_Epoch_Average, ZAS_Epoch_Min, ZAS_Epoch_Max, ZAS_Epoch_TC_Max_Duration, ZAS_Epoch_TC_Min_Duration, ZAS_Epoch_TC_Count";
                     break;
-                case 5:
+                case MEASUREMENTDATA_VM:
                     Data = "VM_Epoch_AccelV, VM_Epoch_Max, VM_Epoch_Sum, VM_Epoch_Average, VM_Epoch_TC_Duration, VM_Epoch_TC_Count";
                     break;
-                case 6:
+                case MEASUREMENTDATA_ORT:
                     Data = "ORT_Epoch_Sample_XLP_G, ORT_Epoch_Sample_YLP_G, ORT_Epoch_Sample_ZLP_G, ORT_Epoch_Orientation, ORT_Epoch_Current, ORT_Epoch_Old, ORT_Epoch_Stable, ORT_Epoch_First, ORT_Epoch_Durration";
                     break;
-                case 7:
+                case MEASUREMENTDATA_NZG:
                     Data = "NZG_Epoch_Durration, NZG_Epoch_Count, NZG_Epoch_MaxDurration";
                     break;
-                case 8:
+                case MEASUREMENTDATA_PW:
                     // There are 17 names here, matching the 17 fields written for case 8 in
                     // ToCSVString. Keep both lists the same length and order.
                     Data = "PW_Epoch_AccelV, PW_Epoch_NZG_Durration, PW_Epoch_NZG_Time, PW_Epoch_InPW, PW_Epoch_Alert, PW_Epoch_Alert_Peak, PW_Epoch_Alert_Durration, PW_Epoch_Alert_DeltaV, PW_Epoch_Peak, PW_Epoch_Durration, PW_Epoch_DeltaV, PW_Epoch_NZG_Accociate, PW_Epoch_Sig_Update, PW_Epoch_Sig_Peak, PW_Epoch_Sig_Durration, PW_Epoch_Sig_DeltaV, PW_Epoch_Sig_NZG_Accociate";
                     break;
-                case 9:
+                case MEASUREMENTDATA_TEMP:
                     Data = "No Measurement Data";
                     break;
 
-                case 10:
+                case MEASUREMENTDATA_BUTTON:
                     Data = "No Measurement Data";
                     break;
 
-                case 11:
+                case MEASUREMENTDATA_VBAT:
                     Data = "No Measurement Data";
                     break;
 
-                case 12:
+                case MEASUREMENTDATA_CALIBRATION:
                     Data = "X_Offset, Y_Offset, Z_Offset, X_Slope, Y_Slope, Z_Slope";
                     break;
 
-                case 13:
+                case MEASUREMENTDATA_EVENT:
                     Data = "ER_Event_Start_Time, ER_Event_Start_Ticks, ER_Event_Trigered, ER_Event_Last_Trigered, ER_Event_Time, ER_Event_Motion_Durration, ER_Event_PreBuffer_Head, ER_Event_PreBuffer_Count, ER_Event_PreBuffer_Tail";
                     break;
 
-                case 14:
+                case MEASUREMENTDATA_EVENTBUFFER_X:
                     // The header always has 100 columns, numbered 0 to 99, whatever the size of
                     // the buffer. ToCSVString loops over the array's actual length, so rows line
                     // up with this header only when ER_Event_PreBuffer_X holds 100 entries.
@@ -428,7 +428,7 @@ public partial class SensorDevice : sdcomm {
                     }
                     Data = builder.ToString();
                     break;
-                case 15:
+                case MEASUREMENTDATA_EVENTBUFFER_Y:
                     // Like case 14, this writes a fixed 100 columns. Rows from ToCSVString match
                     // it only when ER_Event_PreBuffer_Y has 100 entries.
                     for (int i = 0; i < 100; i++)
@@ -441,7 +441,7 @@ public partial class SensorDevice : sdcomm {
                     Data = builder.ToString();
                     break;
 
-                case 16:
+                case MEASUREMENTDATA_EVENTBUFFER_Z:
                     // Like case 14, this writes a fixed 100 columns. Rows from ToCSVString match
                     // it only when ER_Event_PreBuffer_Z has 100 entries.
                     for (int i = 0; i < 100; i++)
@@ -472,39 +472,39 @@ public partial class SensorDevice : sdcomm {
         {
             switch (meas)
             {
-                case 1:
+                case MEASUREMENTDATA_EPOCH:
                     return 14;
-                case 2:
+                case MEASUREMENTDATA_XAS:
                     return 18;
-                case 3:
+                case MEASUREMENTDATA_YAS:
                     return 18;
-                case 4:
+                case MEASUREMENTDATA_ZAS:
                     return 18;
-                case 5:
+                case MEASUREMENTDATA_VM:
                     return 13;
-                case 6:
+                case MEASUREMENTDATA_ORT:
                     return 12;
-                case 7:
+                case MEASUREMENTDATA_NZG:
                     return 3;
-                case 8:
+                case MEASUREMENTDATA_PW:
                     return 28;
-                case 9:
+                case MEASUREMENTDATA_TEMP:
                     return 0;
-                case 10:
+                case MEASUREMENTDATA_BUTTON:
                     return 0;
-                case 11:
+                case MEASUREMENTDATA_VBAT:
                     return 0;
-                case 12:
+                case MEASUREMENTDATA_CALIBRATION:
                     return 12;
-                case 13:
+                case MEASUREMENTDATA_EVENT:
                     return 16;
                 // The 200 bytes of each buffer block pair with the 100 header columns in
                 // CSVHeader. That works out to two bytes per column: 200 / 100 = 2.
-                case 14:
+                case MEASUREMENTDATA_EVENTBUFFER_X:
                     return 200;
-                case 15:
+                case MEASUREMENTDATA_EVENTBUFFER_Y:
                     return 200;
-                case 16:
+                case MEASUREMENTDATA_EVENTBUFFER_Z:
                     return 200;
                 default:
                     return 0;

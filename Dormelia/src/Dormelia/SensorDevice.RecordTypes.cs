@@ -29,7 +29,7 @@ public partial class SensorDevice : sdcomm
 			StoreData(pdata, idx, MeasurementLength(Measurement));
 			switch (Measurement)
 			{
-			case 1:
+			case MEASUREMENTDATA_EPOCH:
 				Alert_Flags1 = ExtractU16(Data,i);i+=2;
 				Alert_Flags2 = ExtractU16(Data,i);i+=2;
 				Epoch_Count = ExtractU16(Data,i);i+=2;
@@ -39,7 +39,7 @@ public partial class SensorDevice : sdcomm
 				Epoch_Record_Size = ExtractU16(Data, i); i += 2;
 				Epoch_First_Sample = ExtractBoolU8(Data, i); i += 1;
 				break;
-			case 2:
+			case MEASUREMENTDATA_XAS:
 				// Axis values arrive as signed thousandths, so a raw 1500 becomes 1.5. The TC
 				// durations are unsigned hundredths, so a raw 25 becomes 0.25.
 				XAS_Epoch_Value = ExtractS16(Data, i) / 1000.0; i += 2;
@@ -52,7 +52,7 @@ public partial class SensorDevice : sdcomm
 				XAS_Epoch_TC_Min_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
 				XAS_Epoch_TC_Count = ExtractU16(Data, i); i += 2;
 				break;
-			case 3:
+			case MEASUREMENTDATA_YAS:
 				YAS_Epoch_Value = ExtractS16(Data, i) / 1000.0; i += 2;
 				YAS_Epoch_Servo_Level = ExtractS16(Data, i) / 1000.0; i += 2;
 				YAS_Epoch_Sum = ExtractS32(Data, i) / 1000.0; i += 4;
@@ -63,7 +63,7 @@ public partial class SensorDevice : sdcomm
 				YAS_Epoch_TC_Min_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
 				YAS_Epoch_TC_Count = ExtractU16(Data, i); i += 2;
 				break;
-			case 4:
+			case MEASUREMENTDATA_ZAS:
 				ZAS_Epoch_Value = ExtractS16(Data, i) / 1000.0; i += 2;
 				ZAS_Epoch_Servo_Level = ExtractS16(Data, i) / 1000.0; i += 2;
 				ZAS_Epoch_Sum = ExtractS32(Data, i) / 1000.0; i += 4;
@@ -74,7 +74,7 @@ public partial class SensorDevice : sdcomm
 				ZAS_Epoch_TC_Min_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
 				ZAS_Epoch_TC_Count = ExtractU16(Data, i); i += 2;
 				break;
-			case 5:
+			case MEASUREMENTDATA_VM:
 				// Unlike the per-axis cases, the vector magnitude values are unsigned 16-bit,
 				// except the 32-bit sum, which stays signed.
 				VM_Epoch_AccelV = ExtractU16(Data, i) / 1000.0; i += 2;
@@ -84,7 +84,7 @@ public partial class SensorDevice : sdcomm
 				VM_Epoch_TC_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
 				VM_Epoch_TC_Count = ExtractU16(Data, i); i += 2;
 				break;
-			case 6:
+			case MEASUREMENTDATA_ORT:
 				ORT_Epoch_Sample_XLP_G = ExtractS16(Data, i) / 1000.0; i += 2;
 				ORT_Epoch_Sample_YLP_G = ExtractS16(Data, i) / 1000.0; i += 2;
 				ORT_Epoch_Sample_ZLP_G = ExtractS16(Data, i) / 1000.0; i += 2;
@@ -96,12 +96,12 @@ public partial class SensorDevice : sdcomm
 				// Durations here are a single byte in hundredths, so they can only hold 0 to 2.55.
 				ORT_Epoch_Durration = (double)ExtractU8(Data, i) * 0.01; i += 1;
 				break;
-			case 7:
+			case MEASUREMENTDATA_NZG:
 				NZG_Epoch_Durration = (double)ExtractU8(Data, i) * 0.01; i += 1;
 				NZG_Epoch_Count = ExtractU8(Data, i); i += 1;
 				NZG_Epoch_MaxDurration = (double)ExtractU8(Data, i) * 0.01; i += 1;
 				break;
-			case 8:
+			case MEASUREMENTDATA_PW:
 				PW_Epoch_AccelV = ExtractU16(Data, i) / 1000.0; i += 2;
 				PW_Epoch_NZG_Durration = (double)ExtractU8(Data, i) * 0.01; i += 1;
 				PW_Epoch_NZG_Time = (double)ExtractU8(Data, i) * 0.01; i += 1;
@@ -126,13 +126,13 @@ public partial class SensorDevice : sdcomm
 				break;
 			// Record types 9 to 11 are still copied into Data by StoreData, but no fields are
 			// decoded from them.
-			case 9:
+			case MEASUREMENTDATA_TEMP:
 				break;
-			case 10:
+			case MEASUREMENTDATA_BUTTON:
 				break;
-			case 11:
+			case MEASUREMENTDATA_VBAT:
 				break;
-			case 12:
+			case MEASUREMENTDATA_CALIBRATION:
 				// Offsets and slopes are kept as raw signed counts with no scaling applied.
 				X_Offset = ExtractS16(Data, i); i += 2;
 				Y_Offset = ExtractS16(Data, i); i += 2;
@@ -141,7 +141,7 @@ public partial class SensorDevice : sdcomm
 				Y_Slope = ExtractS16(Data, i); i += 2;
 				Z_Slope = ExtractS16(Data, i); i += 2;
 				break;
-			case 13:
+			case MEASUREMENTDATA_EVENT:
 				ER_Event_Start_Time = ExtractU32(Data, i); i += 4;
 				ER_Event_Start_Ticks = ExtractU8(Data, i); i += 1;
 				ER_Event_Trigered = ExtractBoolU8(Data, i); i += 1;
@@ -152,7 +152,7 @@ public partial class SensorDevice : sdcomm
 				ER_Event_PreBuffer_Count = ExtractU16(Data, i); i += 2;
 				ER_Event_PreBuffer_Tail = ExtractU16(Data, i); i += 2;
 				break;
-			case 14:
+			case MEASUREMENTDATA_EVENTBUFFER_X:
 				// Each pre-buffer axis record holds 100 unsigned 16-bit samples, which is 200
 				// bytes. A fresh array is allocated on every parse, so earlier arrays are not
 				// overwritten.
@@ -162,7 +162,7 @@ public partial class SensorDevice : sdcomm
 					ER_Event_PreBuffer_X[t] = ExtractU16(Data, i); i += 2;
 				}
 				break;
-			case 15:
+			case MEASUREMENTDATA_EVENTBUFFER_Y:
 				ER_Event_PreBuffer_Y = new UInt16[100];
 				for (t = 0; t < 100; t++)
 				{
@@ -170,7 +170,7 @@ public partial class SensorDevice : sdcomm
 				}
 
 				break;
-			case 16:
+			case MEASUREMENTDATA_EVENTBUFFER_Z:
 				ER_Event_PreBuffer_Z = new UInt16[100];
 				for (t = 0; t < 100; t++)
 				{
