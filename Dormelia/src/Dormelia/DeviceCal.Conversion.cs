@@ -193,8 +193,8 @@ namespace Dormelia
 
             public void GetSlopeOffset(int AccelRange, double Temperature, DeviceAxis Axis, out double Slope, out double Offset)
             {
-                // Temperatures are rounded to whole degrees and shifted by LED_PRIO_BUTTON to
-                // index the 100-entry tables. Out-of-range values clamp to the first or last
+                // Temperatures are rounded to whole degrees and shifted by TEMPERATURE_INDEX_OFFSET
+                // to index the 100-entry tables. Out-of-range values clamp to the first or last
                 // entry.
                 int Temp = (int)Math.Round(Temperature);
 
@@ -203,7 +203,7 @@ namespace Dormelia
                 Offset = 0;
                 Slope = 1.0;
 
-                Temp += LED_PRIO_BUTTON;
+                Temp += TEMPERATURE_INDEX_OFFSET;
                 if (Temp < 0) Temp = 0;
                 if (Temp > (OffsetX1.Length - 1)) Temp = OffsetX1.Length - 1;
                 // Range 1 uses table set 2, range 2 uses set 3, and range 3 uses set 4. Any other

@@ -38,8 +38,8 @@ namespace Dormelia
             //X Axis Offset and Slope
             public short[] OffsetX1; //-5 to 5, scaled by 1000
             /// <summary>
-            /// Each table has 100 entries. ToString labels entry i as i - LED_PRIO_BUTTON, so index 0
-            /// is -20 and index 99 is 79.
+            /// Each table has 100 entries. ToString labels entry i as i - TEMPERATURE_INDEX_OFFSET, so
+            /// index 0 is -20 and index 99 is 79.
             /// </summary>
             public short[] SlopeX1;  //0.9 to 1.1, scaled by 10000
             public short[] OffsetX2; //-5 to 5, scaled by 1000
@@ -83,6 +83,9 @@ namespace Dormelia
 
             /// <summary>Cal Type TEMP COMP</summary>
             public const byte CALTYPE_TEMPCOMP = 1; //full temperature calibration
+
+            /// <summary>Table entry i holds the calibration for i - TEMPERATURE_INDEX_OFFSET degrees</summary>
+            private const int TEMPERATURE_INDEX_OFFSET = 20;
 
             /// <summary>Constructor for cal class</summary>
             public DeviceCal()
@@ -173,55 +176,55 @@ namespace Dormelia
                 s += string.Format("CalDate         = {0}\n", this.CalDate.ToString("MM/dd/yyyy HH:mm:ss"));
                 s += string.Format("CalType         = {0} - {1}\n", this.CalType, this.CalTypeString());
                 s += string.Format("OffsetX1:\n");
-                // The label printed is i - LED_PRIO_BUTTON, the temperature key GetSlopeOffset looks
-                // the entry up by, not the array index.
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetX1[i]);
+                // The label printed is i - TEMPERATURE_INDEX_OFFSET, the temperature key GetSlopeOffset
+                // looks the entry up by, not the array index.
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetX1[i]);
                 s += string.Format("\nSlopeX1:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeX1[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeX1[i]);
                 s += string.Format("\nOffsetY1:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetY1[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetY1[i]);
                 s += string.Format("\nSlopeY1:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeY1[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeY1[i]);
                 s += string.Format("\nOffsetZ1:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetZ1[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetZ1[i]);
                 s += string.Format("\nSlopeZ1:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeZ1[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeZ1[i]);
                 s += string.Format("\nOffsetX2:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetX2[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetX2[i]);
                 s += string.Format("\nSlopeX2:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeX2[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeX2[i]);
                 s += string.Format("\nOffsetY2:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetY2[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetY2[i]);
                 s += string.Format("\nSlopeY2:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeY2[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeY2[i]);
                 s += string.Format("\nOffsetZ2:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetZ2[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetZ2[i]);
                 s += string.Format("\nSlopeZ2:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeZ2[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeZ2[i]);
                 s += string.Format("\nOffsetX3:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetX3[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetX3[i]);
                 s += string.Format("\nSlopeX3:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeX3[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeX3[i]);
                 s += string.Format("\nOffsetY3:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetY3[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetY3[i]);
                 s += string.Format("\nSlopeY3:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeY3[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeY3[i]);
                 s += string.Format("\nOffsetZ3:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetZ3[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetZ3[i]);
                 s += string.Format("\nSlopeZ3:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeZ3[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeZ3[i]);
                 s += string.Format("\nOffsetX4:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetX4[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetX4[i]);
                 s += string.Format("\nSlopeX4:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeX4[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeX4[i]);
                 s += string.Format("\nOffsetY4:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetY4[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetY4[i]);
                 s += string.Format("\nSlopeY4:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeY4[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeY4[i]);
                 s += string.Format("\nOffsetZ4:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.OffsetZ4[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.OffsetZ4[i]);
                 s += string.Format("\nSlopeZ4:\n");
-                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - LED_PRIO_BUTTON, this.SlopeZ4[i]);
+                for (int i = 0; i < 100; i++) s += string.Format("{0}:{1} ", i - TEMPERATURE_INDEX_OFFSET, this.SlopeZ4[i]);
                 s += string.Format("\n");
                 return s;
             }

@@ -41,7 +41,7 @@ namespace Dormelia
                     // is added after scaling by 100. For example, 12 and 34 give 1234.
                     TimeOffset = ttrbase.ExtractU32(Data, 6);
                     TimeOffset *= 100; // Covert to ms
-                    TimeOffset += Data[LED_PRIO_POWERUP]; //This byte is the 1/100th ms offset
+                    TimeOffset += Data[10]; //This byte is the 1/100th ms offset
 
                     Temperature = ConvertTemperature(ttrbase.ExtractS16(Data, 11));
 

@@ -93,7 +93,7 @@ namespace Dormelia {
                 // j is an offset into the copied Data, not into pdata, so it always starts at zero
                 // whatever idx is.
                 int j = 0;
-                StoreData(pdata,idx,LED_PRIO_BUTTON);
+                StoreData(pdata,idx,20);
 
                 Sample_X_Counts = ttrbase.ExtractU16(Data, j); j+=2;
                 Sample_Y_Counts = ttrbase.ExtractU16(Data, j); j+=2;
