@@ -357,33 +357,33 @@ public partial class SensorDevice : Dormelia.sdcomm
 			double gainbits = 0x200;   // 512
 			double fs = 100;
 
-			double gamma = Math.Sqrt(2.0);
+			double qvalue = Math.Sqrt(2.0);
 			double wc_lp = 0;
 			double alpha_lp = 0;
 			double beta_lp = 0;
 			double gamma_lp = 0;
 
-			int    a32 = 0;
-			int    b20 = 0;
-			int    c02 = 0;
+			int    gamma_counts = 0;
+			int    alpha_counts = 0;
+			int    beta_counts = 0;
 
 
 			wc_lp = 2.0*Math.PI* fc_lp / fs;
-			alpha_lp = 0.5*((1.0 - 0.5*gamma*Math.Sin(wc_lp))/(1.0 + 0.5*gamma*Math.Sin(wc_lp)));
+			alpha_lp = 0.5*((1.0 - 0.5*qvalue*Math.Sin(wc_lp))/(1.0 + 0.5*qvalue*Math.Sin(wc_lp)));
 			beta_lp  = (0.5 + alpha_lp)*Math.Cos(wc_lp);
 			gamma_lp = (0.5 + alpha_lp - beta_lp)/4.0;
 
-			// With fc_lp = 10 this gives a32 = round(0.0337 * 512) = 17, b20 = round(0.2064 * 512)
-			// = 106, c02 = round(0.5715 * 512) = 293.
-			a32 = (int) (Math.Round(gamma_lp * gainbits));
-			b20 = (int) (Math.Round(alpha_lp * gainbits));
-			c02 = (int) (Math.Round(beta_lp * gainbits));
+			// With fc_lp = 10 this gives gamma_counts = round(0.0337 * 512) = 17, alpha_counts =
+			// round(0.2064 * 512) = 106, beta_counts = round(0.5715 * 512) = 293.
+			gamma_counts = (int) (Math.Round(gamma_lp * gainbits));
+			alpha_counts = (int) (Math.Round(alpha_lp * gainbits));
+			beta_counts = (int) (Math.Round(beta_lp * gainbits));
 
 			// Filter_LP_Alpha receives the gamma term, Filter_LP_Beta the alpha term and
 			// Filter_LP_Gamma the beta term. Any reader of these fields depends on this mapping.
-			Filter_LP_Alpha = a32;
-			Filter_LP_Beta = b20;
-			Filter_LP_Gamma = c02;
+			Filter_LP_Alpha = gamma_counts;
+			Filter_LP_Beta = alpha_counts;
+			Filter_LP_Gamma = beta_counts;
 		}
 
 		/// <summary>
@@ -426,7 +426,7 @@ public partial class SensorDevice : Dormelia.sdcomm
 				parser += ttrbase.BoolType8Size;
 
 				Epoch = ttrbase.ExtractU16(Data, parser) / 100.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				// Single-byte fields are taken raw, with no range check against the enum or
 				// expected scale.
@@ -434,16 +434,16 @@ public partial class SensorDevice : Dormelia.sdcomm
 				parser += ttrbase.ByteSize;
 
 				Data_Flash_Start_Page = ttrbase.ExtractU16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Data_Flash_Max_Pages = ttrbase.ExtractU16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Event_Flash_Start_Page = ttrbase.ExtractU16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Event_Flash_Max_Pages = ttrbase.ExtractU16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Remote_Start  = ttrbase.ExtractBoolU8(Data, parser); 
 				parser += ttrbase.BoolType8Size;
@@ -455,16 +455,16 @@ public partial class SensorDevice : Dormelia.sdcomm
 				parser += ttrbase.ByteSize;
 
 				Filter_LP_CutOff = ttrbase.ExtractU16(Data, parser) / 100.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Filter_LP_Alpha = ttrbase.ExtractS16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Filter_LP_Beta = ttrbase.ExtractS16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Filter_LP_Gamma = ttrbase.ExtractS16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Filter_LP_Enable = ttrbase.ExtractBoolU8(Data, parser);
 				parser += ttrbase.BoolType8Size;
@@ -479,18 +479,18 @@ public partial class SensorDevice : Dormelia.sdcomm
 				// This layout has no TC_Max, TC_Min, TC_Duration or TC_Count fields, so those keep
 				// whatever values they held before parsing.
 				Measurement_Enable.PrimaryMeasurements = ttrbase.ExtractU16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Measurement_Enable.SecondaryMeasurements = ttrbase.ExtractU16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 
 					
 				Alert_Enable.PrimaryAlerts = ttrbase.ExtractU16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				Alert_Enable.SecondaryAlerts = ttrbase.ExtractU16(Data, parser);
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				// X
 				XAS_Set_Coupling       = (SensorDevice.DeviceConfig.AxisCoupling) Data[parser]; 
@@ -505,16 +505,16 @@ public partial class SensorDevice : Dormelia.sdcomm
 
 				// Accelerations are signed thousandths. For example, -1500 gives -1.5.
 				XAS_Alert_Max           = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				XAS_Alert_Min           = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				XAS_Alert_Average_Max   = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				XAS_Alert_Average_Min   = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				// Y
 				YAS_Set_Coupling       = (SensorDevice.DeviceConfig.AxisCoupling) Data[parser];
@@ -527,16 +527,16 @@ public partial class SensorDevice : Dormelia.sdcomm
 				parser += ttrbase.BoolType8Size;
 
 				YAS_Alert_Max           = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
                     
 				YAS_Alert_Min           = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
                     
 				YAS_Alert_Average_Max   = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				YAS_Alert_Average_Min   = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				// Z
 				ZAS_Set_Coupling       = (SensorDevice.DeviceConfig.AxisCoupling) Data[parser];
@@ -549,30 +549,30 @@ public partial class SensorDevice : Dormelia.sdcomm
 				parser += ttrbase.BoolType8Size;
 
 				ZAS_Alert_Max           = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				ZAS_Alert_Min           = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				ZAS_Alert_Average_Max   = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				ZAS_Alert_Average_Min   = ttrbase.ExtractS16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				// VM
 
 				VM_Set_Baseline			= ttrbase.ExtractU16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				VM_Set_Abs_Enable  = ttrbase.ExtractBoolU8(Data, parser);
 				parser += ttrbase.BoolType8Size;
 
 				VM_Alert_Max			= ttrbase.ExtractU16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				VM_Alert_Average        = ttrbase.ExtractU16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				// ORI
 				ORT_Set_Stable          = Data[parser] / 100.0;
@@ -583,7 +583,7 @@ public partial class SensorDevice : Dormelia.sdcomm
 
 				// NZG
 				NZG_Set_Threshold      = ttrbase.ExtractU16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				NZG_Set_Durration      = Data[parser] / 100.0;
 				parser += ttrbase.ByteSize;
@@ -593,10 +593,10 @@ public partial class SensorDevice : Dormelia.sdcomm
 
 				// PW
 				PW_Set_Baseline        = ttrbase.ExtractU16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				PW_Set_Threshold       = ttrbase.ExtractU16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				PW_Set_NZG_Time        = Data[parser] / 100.0;
 				parser += ttrbase.ByteSize;
@@ -605,17 +605,17 @@ public partial class SensorDevice : Dormelia.sdcomm
 				parser += ttrbase.ByteSize;
 
 				PW_Set_NZG_Threshold   = ttrbase.ExtractU16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				PW_Set_NZG_Durration   = Data[parser] / 100.0;
 				parser += ttrbase.ByteSize;
 
 				PW_Alert_Peak          = ttrbase.ExtractU16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				// Unlike the other durations, this one is a 16-bit value in hundredths.
 				PW_Alert_Durration     = ttrbase.ExtractU16(Data, parser) / 100.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				// Thousandths multiplied by 0.0981. For example, 10000 gives 10 * 0.0981 = 0.981.
 				PW_Alert_DeltaV        = ttrbase.ExtractU32(Data, parser) / 1000.0 * 0.0981;
@@ -638,10 +638,10 @@ public partial class SensorDevice : Dormelia.sdcomm
 				parser += ttrbase.ByteSize;
 
 				ER_Set_Record_Time     = ttrbase.ExtractU16(Data, parser) / 100.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				ER_Set_Threshold       = ttrbase.ExtractU16(Data, parser) / 1000.0;
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				ER_Set_Durration       = Data[parser] / 100.0;
 				parser += ttrbase.ByteSize;
@@ -651,10 +651,10 @@ public partial class SensorDevice : Dormelia.sdcomm
 
 				// Temperature Alert Settings
 				TEMP_Alert_Low         = SensorDevice.ConvertTemperature(ttrbase.ExtractS16(Data, parser));
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
 
 				TEMP_Alert_High        = SensorDevice.ConvertTemperature(ttrbase.ExtractS16(Data, parser));
-				parser += ttrbase.BaurdSize;
+				parser += ttrbase.WordSize;
                     
                     
 				// valid is set only after every field has been read from a CRC-checked block.

@@ -300,15 +300,15 @@ namespace Dormelia
 		{
 			double voltage = GetVBat();
 
-			double percentOld = 0.8333333333333334;
+			double slope = 0.8333333333333334;
 
-			double percentlimit = 1.0 - percentOld * 3;
+			double intercept = 1.0 - slope * 3;
 			// Clamping the voltage first keeps the result inside 0 to 1 when a reading falls
 			// outside the expected range.
 			if (voltage < 1.8) voltage = 1.8;
 			if (voltage > 3.0) voltage = 3.0;
 
-			return percentOld*voltage + percentlimit;
+			return slope*voltage + intercept;
 		}
 
 

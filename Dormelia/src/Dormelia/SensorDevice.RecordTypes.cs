@@ -226,16 +226,16 @@ public partial class SensorDevice : sdcomm
 		/// </summary>
 		public void ParseDevicePassword(byte[] data, int idx)
 		{
-			UInt16 befcrc;
-			UInt16 afrcrc;
+			UInt16 calccrc;
+			UInt16 storedcrc;
 
 			// Short input throws instead of returning, so callers must handle TTR_Exception code
 			// 6.
 			if ((data.Length - idx - 19) < 0)
 				throw new TTR_Exception("ParseDevicePassword: Invalid Parameter data length", TTR_Exception.ERR_INVALIDPARAMETER);
-			befcrc = computecrc16(data, idx+2, 17);
-			afrcrc = ExtractU16(data, idx);
-			if (afrcrc == befcrc)
+			calccrc = computecrc16(data, idx+2, 17);
+			storedcrc = ExtractU16(data, idx);
+			if (storedcrc == calccrc)
 			{
 				enabled = (data[idx+2] != 0) ? true : false;
 				password = ExtractString(data, idx + 3, 16);
@@ -285,14 +285,14 @@ public partial class SensorDevice : sdcomm
 		/// </summary>
 		public void ParseTimeStamp(byte[] data, int idx)
 		{
-			UInt16 befcrc;
-			UInt16 afrcrc;
+			UInt16 calccrc;
+			UInt16 storedcrc;
 
 			if ((data.Length - idx - 8) < 0)
 				throw new TTR_Exception("ParseTimeStamp: Invalid Parameter data length", TTR_Exception.ERR_INVALIDPARAMETER);
-			befcrc = computecrc16(data, idx+2, 6);
-			afrcrc = ExtractU16(data, idx);
-			if (afrcrc == befcrc)
+			calccrc = computecrc16(data, idx+2, 6);
+			storedcrc = ExtractU16(data, idx);
+			if (storedcrc == calccrc)
 			{
 				Seconds_Since_Init = ExtractU32(data, idx + 2);
 				// Only 16 bits are read into the signed 32-bit field, so the value is always

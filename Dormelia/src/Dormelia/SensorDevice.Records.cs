@@ -711,7 +711,7 @@ public partial class SensorDevice : sdcomm
             where T : DataPage, new()
     {
         List<T> retval = new List<T>();
-        List<T> retval1 = new List<T>();
+        List<T> ordered = new List<T>();
         MonitorInfo info;
         DeviceConfig config;
         T datapage = new T();
@@ -918,7 +918,7 @@ public partial class SensorDevice : sdcomm
         {
             if (retval[i].PageNumber == PageIdx)
             {
-                retval1.Add(retval[i]);
+                ordered.Add(retval[i]);
                 PageIdx++;
             }
             else if (retval[i].PageNumber > PageIdx)
@@ -927,10 +927,10 @@ public partial class SensorDevice : sdcomm
                 {
                     // Placeholders are default pages whose valid flag comes from T itself, and the
                     // raw and epoch decoders treat them as missing.
-                    retval1.Add(new T());		// add placeholders
+                    ordered.Add(new T());		// add placeholders
                     PageIdx++;
                 }
-                retval1.Add(retval[i]);
+                ordered.Add(retval[i]);
                 PageIdx++;
             }
             else
@@ -940,7 +940,7 @@ public partial class SensorDevice : sdcomm
 
 
         }
-        return retval1;
+        return ordered;
     }
 
 

@@ -189,7 +189,7 @@ namespace Dormelia
         /// </summary>
         public const int CrcSize = 2;
         public const int BoolType8Size = 1;
-        public const int BaurdSize = 2;
+        public const int WordSize = 2;
         public const int ByteSize = 1;
         public const int LongSize = 4;
 
@@ -426,15 +426,15 @@ namespace Dormelia
         public string D2XXVersion()
         {
             string ret = "";
-            int driverver = 0, DLLver = 0, revision = 0;
+            int major = 0, minor = 0, build = 0;
 
             try
             {
-                this.Driver.D2xx_GetDriverVersion(ref driverver, ref DLLver, ref revision);
-                ret += String.Format("Driver:{0}.{1}.{2}", driverver, DLLver, revision);
-                driverver = 0; DLLver = 0; revision = 0;
-                this.Driver.D2xx_GetDllVersion(ref driverver, ref DLLver, ref revision);
-                ret += String.Format(" - Dll:{0}.{1}.{2}", driverver, DLLver, revision);
+                this.Driver.D2xx_GetDriverVersion(ref major, ref minor, ref build);
+                ret += String.Format("Driver:{0}.{1}.{2}", major, minor, build);
+                major = 0; minor = 0; build = 0;
+                this.Driver.D2xx_GetDllVersion(ref major, ref minor, ref build);
+                ret += String.Format(" - Dll:{0}.{1}.{2}", major, minor, build);
             }
             catch (D2xxDriver.D2xx_Exception e)
             {
@@ -461,13 +461,13 @@ namespace Dormelia
 
         private bool VerifyDevice(TTRDevice Device)
         {
-            UInt32 id;
-            UInt32 locid;
+            UInt32 type;
+            UInt32 devid;
             string serialnumber;
             string desc;
-            this.Driver.D2xx_GetDeviceInfo(out id, out locid, out serialnumber, out desc);
-            if ((locid != VIDPID) && (locid != VIDPID2)) return false;
-            if (Device.DevID != locid) return false;
+            this.Driver.D2xx_GetDeviceInfo(out type, out devid, out serialnumber, out desc);
+            if ((devid != VIDPID) && (devid != VIDPID2)) return false;
+            if (Device.DevID != devid) return false;
             if (Device.SerialNumber != serialnumber) return false;
             return true;
         }
