@@ -430,7 +430,7 @@ public partial class SensorDevice : Dormelia.sdcomm
 
 				// Single-byte fields are taken raw, with no range check against the enum or
 				// expected scale.
-				Accel_Range = (Int32) Data[parser];
+				Accel_Range = Data[parser];
 				parser += ttrbase.ByteSize;
 
 				Data_Flash_Start_Page = ttrbase.ExtractU16(Data, parser);
@@ -451,7 +451,7 @@ public partial class SensorDevice : Dormelia.sdcomm
 				Delayed_Start = ttrbase.ExtractU32(Data,parser);
 				parser += ttrbase.LongSize;
 
-				Preprocessing_Time = (Int32) Data[parser];
+				Preprocessing_Time = Data[parser];
 				parser += ttrbase.ByteSize;
 
 				Filter_LP_CutOff = ttrbase.ExtractU16(Data, parser) / 100.0;

@@ -111,9 +111,9 @@ namespace Dormelia
                 StoreData(data, idx,5);
 
                 //Parse the counts
-                XCount = (UInt16)((((UInt16)(Data[0] & 0xFF)) << 4) | (((UInt16)(Data[1] & 0xF0)) >> 4));
-                YCount = (UInt16)((((UInt16)(Data[1] & 0x0F)) << 8) | (((UInt16)(Data[2] & 0xFF))));
-                ZCount = (UInt16)((((UInt16)(Data[3] & 0xFF)) << 4) | (((UInt16)(Data[4] & 0xF0)) >> 4));
+                XCount = (UInt16)(((Data[0] & 0xFF) << 4) | ((Data[1] & 0xF0) >> 4));
+                YCount = (UInt16)(((Data[1] & 0x0F) << 8) | (Data[2] & 0xFF));
+                ZCount = (UInt16)(((Data[3] & 0xFF) << 4) | ((Data[4] & 0xF0) >> 4));
                 // The trigger flag is bit 3 of byte 4, directly after Z's 12 bits.
                 Trigger = (((Data[4] & 0x08) == 0) ? false : true);
 

@@ -23,18 +23,18 @@ namespace Dormelia {
             /// </summary>
             public byte[] Data;
 
-            public UInt16 Sample_X_Counts = (UInt16)0;
-            public UInt16 Sample_Y_Counts = (UInt16)0;
-            public UInt16 Sample_Z_Counts = (UInt16)0;
+            public UInt16 Sample_X_Counts = 0;
+            public UInt16 Sample_Y_Counts = 0;
+            public UInt16 Sample_Z_Counts = 0;
 
-            public UInt16 Sample_XLP_Counts = (UInt16)0;
-            public UInt16 Sample_YLP_Counts = (UInt16)0;
-            public UInt16 Sample_ZLP_Counts = (UInt16)0;
+            public UInt16 Sample_XLP_Counts = 0;
+            public UInt16 Sample_YLP_Counts = 0;
+            public UInt16 Sample_ZLP_Counts = 0;
 
-            public double Sample_XLP_G = (double)0.0;
-            public double Sample_YLP_G = (double)0.0;
-            public double Sample_ZLP_G = (double)0.0;
-            public double Sample_VLP_G = (double)0.0;
+            public double Sample_XLP_G = 0.0;
+            public double Sample_YLP_G = 0.0;
+            public double Sample_ZLP_G = 0.0;
+            public double Sample_VLP_G = 0.0;
 
             // Constructor
             public SampleFrontEnd() { }
@@ -116,11 +116,11 @@ namespace Dormelia {
         public class SampleBufferInfo {
             public byte[] Data;
 
-            public int Sample_Buffer_Missed = (int)0;
+            public int Sample_Buffer_Missed = 0;
 
-            public int Sample_Buffer_Count = (int)0;
-            public int Sample_Buffer_Head = (int)0;
-            public int Sample_Buffer_Tail = (int)0;
+            public int Sample_Buffer_Count = 0;
+            public int Sample_Buffer_Head = 0;
+            public int Sample_Buffer_Tail = 0;
 
             // Constructor
             public SampleBufferInfo() { }
@@ -167,7 +167,7 @@ namespace Dormelia {
                 int j = 0;
                 StoreData(pdata,idx,8);
 
-                Sample_Buffer_Missed = (int)ttrbase.ExtractU16(Data, j); j+=2;
+                Sample_Buffer_Missed = ttrbase.ExtractU16(Data, j); j+=2;
                 Sample_Buffer_Count = ttrbase.ExtractU16(Data, j); j+=2;
                 Sample_Buffer_Head = ttrbase.ExtractU16(Data, j); j+=2;
                 Sample_Buffer_Tail = ttrbase.ExtractU16(Data, j); j+=2;	
@@ -856,7 +856,7 @@ namespace Dormelia {
                     // restores the sign. For example, the field 0x1FFF becomes 0xFFF8, which is
                     // -8.
                     Temperature =
-                        (double)(SensorDevice.ConvertTemperature((Int16)(extractor.Extract_u16(13) << 3)));
+                        SensorDevice.ConvertTemperature((Int16)(extractor.Extract_u16(13) << 3));
 
                     if(config.Alert_Enable.Temperature_Low)
                         Alerts.Temperature_Low = extractor.Extract_bool();
@@ -871,7 +871,7 @@ namespace Dormelia {
 
                 if(config.Measurement_Enable.Battery_Voltage) {
                     Battery_Voltage = 
-                        (double)(SensorDevice.ConvertBatteryVoltage(extractor.Extract_u16(12)));
+                        SensorDevice.ConvertBatteryVoltage(extractor.Extract_u16(12));
                 }
 
                 // The record is marked valid only after every enabled field has been read. An
@@ -1052,7 +1052,7 @@ namespace Dormelia {
                     // The 13-bit field is shifted back left by 3 and cast to Int16, which restores
                     // the sign of the temperature.
                     Temperature =
-                        (double)(SensorDevice.ConvertTemperature((Int16)(extractor.Extract_u16(13) << 3)));
+                        SensorDevice.ConvertTemperature((Int16)(extractor.Extract_u16(13) << 3));
 
                     if(config.Alert_Enable.Temperature_Low)
                         Alerts.Temperature_Low = extractor.Extract_bool();
@@ -1067,7 +1067,7 @@ namespace Dormelia {
 
                 if(config.Measurement_Enable.Battery_Voltage) {
                     Battery_Voltage = 
-                        (double)(SensorDevice.ConvertBatteryVoltage(extractor.Extract_u16(12)));
+                        SensorDevice.ConvertBatteryVoltage(extractor.Extract_u16(12));
                 }
 
                 // The record is marked valid only after every enabled field has been read.

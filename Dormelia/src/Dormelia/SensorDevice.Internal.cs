@@ -140,7 +140,7 @@ namespace Dormelia
 			// At most 25 records go into one command, and any beyond that are dropped without
 			// error. Each record adds 6 bytes (X, Y, Z as 16-bit values), so the payload is at
 			// most 150 bytes. An empty list still sends a command with no payload.
-			int records = (int)Math.Min(data.Count, 25);
+			int records = Math.Min(data.Count, 25);
 
 			// Make sure we have a command handler and its connected
 			if (!connected)
@@ -163,7 +163,7 @@ namespace Dormelia
 				throw new TTR_Exception("SimulateSamples: Invalid response length", TTR_Exception.ERR_INVALIDRESPONSE);
 
 			// The single response byte is handed back unchanged as an int in the range 0 to 255.
-			return (int)RespData[0];
+			return RespData[0];
 		}
 
 
@@ -344,7 +344,7 @@ namespace Dormelia
 		private static double ConvertBatteryVoltage(int counts)
 		{
 		    // 1 count = 3V/4095
-		    return (((double)counts) / 4095.0 * 3);
+		    return (counts / 4095.0 * 3);
 
 		}
 
@@ -818,14 +818,14 @@ namespace Dormelia
 				Time_Seconds       = ExtractU32(Data, cidx); cidx += 4;
 				// Ticks, preprocessing time and info count are single unsigned bytes, from 0 to
 				// 255.
-				Time_Ticks         = (int)Data[cidx];        cidx++;
+				Time_Ticks         = Data[cidx];        cidx++;
 				Remote_Start       = ExtractBoolU8(Data, cidx);        cidx++;
 				Delayed_Start      = ExtractU32(Data, cidx); cidx += 4;
-				Preprocessing_Time = (int)Data[cidx];        cidx++;
+				Preprocessing_Time = Data[cidx];        cidx++;
 				Seconds_Till_Epoch = ExtractU16(Data, cidx); cidx += 2;
 				Data_Flash_Page    = ExtractU16(Data, cidx); cidx += 2;
 				Event_Flash_Page   = ExtractU16(Data, cidx); cidx += 2;
-				Monitor_Info_Count = (int)Data[cidx];       cidx++;
+				Monitor_Info_Count = Data[cidx];       cidx++;
 			}
 		}
 

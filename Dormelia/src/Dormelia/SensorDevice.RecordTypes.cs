@@ -48,8 +48,8 @@ public partial class SensorDevice : sdcomm
 				XAS_Epoch_Average = ExtractS16(Data, i) / 1000.0; i += 2;
 				XAS_Epoch_Min = ExtractS16(Data, i) / 1000.0; i += 2;
 				XAS_Epoch_Max = ExtractS16(Data, i) / 1000.0; i += 2;
-				XAS_Epoch_TC_Max_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
-				XAS_Epoch_TC_Min_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
+				XAS_Epoch_TC_Max_Duration = ExtractU8(Data, i) / 100.0; i += 1;
+				XAS_Epoch_TC_Min_Duration = ExtractU8(Data, i) / 100.0; i += 1;
 				XAS_Epoch_TC_Count = ExtractU16(Data, i); i += 2;
 				break;
 			case MEASUREMENTDATA_YAS:
@@ -59,8 +59,8 @@ public partial class SensorDevice : sdcomm
 				YAS_Epoch_Average = ExtractS16(Data, i) / 1000.0; i += 2;
 				YAS_Epoch_Min = ExtractS16(Data, i) / 1000.0; i += 2;
 				YAS_Epoch_Max = ExtractS16(Data, i) / 1000.0; i += 2;
-				YAS_Epoch_TC_Max_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
-				YAS_Epoch_TC_Min_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
+				YAS_Epoch_TC_Max_Duration = ExtractU8(Data, i) / 100.0; i += 1;
+				YAS_Epoch_TC_Min_Duration = ExtractU8(Data, i) / 100.0; i += 1;
 				YAS_Epoch_TC_Count = ExtractU16(Data, i); i += 2;
 				break;
 			case MEASUREMENTDATA_ZAS:
@@ -70,8 +70,8 @@ public partial class SensorDevice : sdcomm
 				ZAS_Epoch_Average = ExtractS16(Data, i) / 1000.0; i += 2;
 				ZAS_Epoch_Min = ExtractS16(Data, i) / 1000.0; i += 2;
 				ZAS_Epoch_Max = ExtractS16(Data, i) / 1000.0; i += 2;
-				ZAS_Epoch_TC_Max_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
-				ZAS_Epoch_TC_Min_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
+				ZAS_Epoch_TC_Max_Duration = ExtractU8(Data, i) / 100.0; i += 1;
+				ZAS_Epoch_TC_Min_Duration = ExtractU8(Data, i) / 100.0; i += 1;
 				ZAS_Epoch_TC_Count = ExtractU16(Data, i); i += 2;
 				break;
 			case MEASUREMENTDATA_VM:
@@ -81,7 +81,7 @@ public partial class SensorDevice : sdcomm
 				VM_Epoch_Max = ExtractU16(Data, i) / 1000.0; i += 2;
 				VM_Epoch_Sum = ExtractS32(Data, i) / 1000.0; i += 4;
 				VM_Epoch_Average = ExtractU16(Data, i) / 1000.0; i+=2;
-				VM_Epoch_TC_Duration = (double)ExtractU8(Data, i) / 100.0; i += 1;
+				VM_Epoch_TC_Duration = ExtractU8(Data, i) / 100.0; i += 1;
 				VM_Epoch_TC_Count = ExtractU16(Data, i); i += 2;
 				break;
 			case MEASUREMENTDATA_ORT:
@@ -94,17 +94,17 @@ public partial class SensorDevice : sdcomm
 				ORT_Epoch_Stable.Ort = ExtractU8(Data, i); i += 1;
 				ORT_Epoch_First.Ort = ExtractU8(Data, i); i += 1;
 				// Durations here are a single byte in hundredths, so they can only hold 0 to 2.55.
-				ORT_Epoch_Durration = (double)ExtractU8(Data, i) * 0.01; i += 1;
+				ORT_Epoch_Durration = ExtractU8(Data, i) * 0.01; i += 1;
 				break;
 			case MEASUREMENTDATA_NZG:
-				NZG_Epoch_Durration = (double)ExtractU8(Data, i) * 0.01; i += 1;
+				NZG_Epoch_Durration = ExtractU8(Data, i) * 0.01; i += 1;
 				NZG_Epoch_Count = ExtractU8(Data, i); i += 1;
-				NZG_Epoch_MaxDurration = (double)ExtractU8(Data, i) * 0.01; i += 1;
+				NZG_Epoch_MaxDurration = ExtractU8(Data, i) * 0.01; i += 1;
 				break;
 			case MEASUREMENTDATA_PW:
 				PW_Epoch_AccelV = ExtractU16(Data, i) / 1000.0; i += 2;
-				PW_Epoch_NZG_Durration = (double)ExtractU8(Data, i) * 0.01; i += 1;
-				PW_Epoch_NZG_Time = (double)ExtractU8(Data, i) * 0.01; i += 1;
+				PW_Epoch_NZG_Durration = ExtractU8(Data, i) * 0.01; i += 1;
+				PW_Epoch_NZG_Time = ExtractU8(Data, i) * 0.01; i += 1;
 				PW_Epoch_InPW = ExtractBoolU8(Data, i); i += 1;
 				PW_Epoch_Alert = ExtractBoolU8(Data, i); i += 1;
 				PW_Epoch_Alert_Peak = ExtractBoolU8(Data, i); i += 1;
@@ -113,15 +113,15 @@ public partial class SensorDevice : sdcomm
 				PW_Epoch_Peak = ExtractU16(Data, i) / 1000.0; i += 2;
 				// This is the only pulse duration stored as 16 bits. The unit is still hundredths,
 				// so a raw 300 becomes 3.0.
-				PW_Epoch_Durration = (double)ExtractU16(Data, i) * 0.01; i += 2;
+				PW_Epoch_Durration = ExtractU16(Data, i) * 0.01; i += 2;
 				// The raw value is scaled to thousandths and then multiplied by 0.0981. For
 				// example, a raw 10000 gives 10.0 * 0.0981 = 0.981.
-				PW_Epoch_DeltaV = ((double)ExtractU32(Data, i) / 1000.0) * 0.0981; i += 4;
+				PW_Epoch_DeltaV = (ExtractU32(Data, i) / 1000.0) * 0.0981; i += 4;
 				PW_Epoch_NZG_Accociate = ExtractBoolU8(Data, i); i += 1;
 				PW_Epoch_Sig_Update = ExtractBoolU8(Data, i); i += 1;
 				PW_Epoch_Sig_Peak = ExtractU16(Data, i) / 1000.0; i += 2;
-				PW_Epoch_Sig_Durration = (double)ExtractU16(Data, i) * 0.01; i += 2;
-				PW_Epoch_Sig_DeltaV = ((double)ExtractU32(Data, i) / 1000.0) * 0.0981; i += 4;
+				PW_Epoch_Sig_Durration = ExtractU16(Data, i) * 0.01; i += 2;
+				PW_Epoch_Sig_DeltaV = (ExtractU32(Data, i) / 1000.0) * 0.0981; i += 4;
 				PW_Epoch_Sig_NZG_Accociate = ExtractBoolU8(Data, i); i += 1;
 				break;
 			// Record types 9 to 11 are still copied into Data by StoreData, but no fields are

@@ -390,7 +390,7 @@ public partial class SensorDevice : sdcomm
     /// </summary>
     private static double ConvertTemperature(Int16 temp)
     {
-        return (double)(temp / 128.0);
+        return temp / 128.0;
     }
 
     private static Int16 ConvertTemperatureS16(double temp)
@@ -437,7 +437,7 @@ public partial class SensorDevice : sdcomm
         if (!connected)
             throw new TTR_Exception("SetFilterLPEnable: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
-        Packet[0] = (byte)(Enable ? (byte)1 : (byte)0);
+        Packet[0] = (byte)(Enable ? 1 : 0);
 
         ExecuteFunction(CMD_FILT_LP_ENABLE, Packet, ref Data);
 
@@ -473,7 +473,7 @@ public partial class SensorDevice : sdcomm
         if (!connected)
             throw new TTR_Exception("SetAccelSleep: Device not connected", TTR_Exception.ERR_NOTCONNECTED);
 
-        Packet[0] = (byte)(Sleep ? (byte)1 : (byte)0);
+        Packet[0] = (byte)(Sleep ? 1 : 0);
 
         ExecuteFunction(CMD_ACCEL_SLEEP, Packet, ref Data);
 
@@ -1027,9 +1027,8 @@ public partial class SensorDevice : sdcomm
                     Missing = 0;
                 }
 
-                foreach (RawDataRecord record in page.DataRecords)
+                foreach (RawDataRecord rec in page.DataRecords)
                 {
-                    RawDataRecord rec = record;
                     rec.DataSet = Dset;
                     raw.Add(rec);
                 }
@@ -1053,9 +1052,8 @@ public partial class SensorDevice : sdcomm
                 throw new TTR_Exception("DownloadRawData: Invalid device calibration", TTR_Exception.ERR_DATACORRUPT);
 
 
-            foreach (RawDataRecord record in raw)
+            foreach (RawDataRecord rec in raw)
             {
-                RawDataRecord rec = record;
 
                 if (rec.DataSet != Dset)
                 {
@@ -1086,9 +1084,8 @@ public partial class SensorDevice : sdcomm
             Dset = 0;
             data.Add(new List<RawDataRecord>());
 
-            foreach (RawDataRecord record in raw)
+            foreach (RawDataRecord rec in raw)
             {
-                RawDataRecord rec = record;
                 // Data set numbers rise by exactly 1 each time, so they can be used directly as
                 // the index into data.
                 if (rec.DataSet != Dset)
@@ -1239,9 +1236,8 @@ public partial class SensorDevice : sdcomm
             page = pages[i];
             if (page.valid)
             {
-                foreach (EpochDataRecord record in page.DataRecords)
+                foreach (EpochDataRecord rec in page.DataRecords)
                 {
-                    EpochDataRecord rec = record;
                     retval.Add(rec);
                 }
 
@@ -1277,9 +1273,8 @@ public partial class SensorDevice : sdcomm
             // When Seconds_Till_Epoch is positive, the first interval uses it in place of
             // config.Epoch. All later intervals use config.Epoch.
             if (stamp.Seconds_Till_Epoch > 0) EpochOverrideUsed = true;
-            foreach (EpochDataRecord record in retval)
+            foreach (EpochDataRecord rec in retval)
             {
-                EpochDataRecord rec = record;
                 rec.TimeStamp = StartTime.AddSeconds(CurrentEpoch);
                 if (EpochOverrideUsed)
                 {
@@ -1324,7 +1319,7 @@ public partial class SensorDevice : sdcomm
             // bytes starting at offset 4.
             missed = Data[0];
             dataCount = Data[1];
-            recordsize = (int)ExtractU16(Data, 2);
+            recordsize = ExtractU16(Data, 2);
 
             record.ParseDataRecord(cfg, Data, 4, dataCount);
         }
@@ -1374,8 +1369,8 @@ public partial class SensorDevice : sdcomm
 
         // Header layout: record count, 16-bit missed count, 16-bit temperature, data format, then
         // 5 bytes per record. For example, 3 records need 21 bytes.
-        numRecords = (int)Data[0];
-        missed = (int)ExtractU16(Data, 1);
+        numRecords = Data[0];
+        missed = ExtractU16(Data, 1);
         temperature = ConvertTemperature(ExtractS16(Data, 3));
         dataformat = Data[5];
 

@@ -327,7 +327,6 @@ namespace Dormelia {
         public UInt16 GetCodeCRC(out bool verify)
         {
             byte[] response = new byte[0];
-            int verify_n;
 
             if(!connected) throw new ttrbase.TTR_Exception("GetCodeCRC: Device not connected",ttrbase.TTR_Exception.ERR_NOTCONNECTED);
             ExecuteFunction(CMD_CODE_CRC, ref response);
@@ -335,8 +334,7 @@ namespace Dormelia {
 	    	hexprint(KERNEL_DEBUG_LEVEL_2, "GetCodeCRC", response);
             if (response.Length != 3) throw new ttrbase.TTR_Exception("GetCodeCRC: Invalid response length", ttrbase.TTR_Exception.ERR_INVALIDRESPONSE);
             
-            if (response[2] == 0) verify_n = 0; else verify_n = 1;
-            verify = verify_n != 0;
+            verify = response[2] != 0;
             return( ttrbase.ExtractU16(response, 0));
         }
         

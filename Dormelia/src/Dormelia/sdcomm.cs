@@ -276,7 +276,7 @@ namespace Dormelia
 				// equal.
 				if (obj == null )
 					return false;
-				else return ((VersionInfo)this == (obj as VersionInfo));
+				else return (this == (obj as VersionInfo));
 			}
 
 

@@ -883,8 +883,7 @@ namespace Dormelia
         protected static bool ExtractDateTime(byte[] Data, int index, int length, out DateTime dt)
         {
             string ts = ExtractString(Data, index, length);
-            bool ret = DateTime.TryParseExact(ts, "MM/dd/yyyy HH:mm:ss", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out dt);
-            return ret;
+            return DateTime.TryParseExact(ts, "MM/dd/yyyy HH:mm:ss", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out dt);
         }
 
         protected static DateTime ExtractDateTimeS64(byte[] Data, int index)
@@ -936,7 +935,7 @@ namespace Dormelia
 
         protected static byte ExtractU8(byte[] Data, int index)
         {
-            return (byte)((Data[index + 0]));
+            return Data[index + 0];
         }
 
         protected static UInt16 ExtractU16(byte[] Data, int index)
@@ -951,7 +950,7 @@ namespace Dormelia
 
         protected static Int32 ExtractS32(byte[] Data, int index)
         {
-            return (Int32)((Data[index + 0] << 24) | (Data[index + 1] << 16) | (Data[index + 2] << 8) | (Data[index + 3]));
+            return (Data[index + 0] << 24) | (Data[index + 1] << 16) | (Data[index + 2] << 8) | (Data[index + 3]);
         }
 
         /// <summary>
@@ -960,7 +959,7 @@ namespace Dormelia
         /// </summary>
         protected static Int64 ExtractS64(byte[] Data, int index)
         {
-            return (Int64)(
+            return (
                 ((Int64)Data[index + 0] << 56) |
                 ((Int64)Data[index + 1] << 48) |
                 ((Int64)Data[index + 2] << 40) |
