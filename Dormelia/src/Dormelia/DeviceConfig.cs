@@ -52,9 +52,9 @@ namespace Dormelia
                     this.Event_Flash_Start_Page = ttrbase.ExtractU16(this.Data, i); i += 2;// Event_Flash_Start_Page;
                     this.Event_Flash_Max_Pages = ttrbase.ExtractU16(this.Data, i); i += 2;// Event_Flash_Max_Pages;
                     this.Remote_Start = ttrbase.ExtractBoolU8(this.Data, i); i++;// Remote_Start;
-                    // The cast to uint keeps the full unsigned 32-bit range, and
-                    // CreateDeviceConfig writes this field back unscaled.
-                    this.Delayed_Start = (uint)ttrbase.ExtractU32(this.Data, i); i += 4;// Delayed_Start;
+                    // The full unsigned 32-bit range is kept, and CreateDeviceConfig writes this
+                    // field back unscaled.
+                    this.Delayed_Start = ttrbase.ExtractU32(this.Data, i); i += 4;// Delayed_Start;
                     this.Preprocessing_Time = Data[i]; i++;// Preprocessing_Time;
                     this.Filter_LP_CutOff = ttrbase.ExtractU16(this.Data, i) / 100.0; i += 2;// Filter_LP_CutOff;
                     this.Filter_LP_Alpha = ttrbase.ExtractS16(this.Data, i); i += 2;// Filter_LP_Alpha;
@@ -67,10 +67,10 @@ namespace Dormelia
                     this.Notes = ttrbase.ExtractString(this.Data, i, 288); i += 288;// Notes;
                     // From here on, the order and width of each field must match
                     // CreateDeviceConfig exactly, or the read and write paths fall out of step.
-                    this.Measurement_Enable.PrimaryMeasurements = (ushort)ttrbase.ExtractU16(this.Data, i); i += 2;// PrimaryMeasurements;
-                    this.Measurement_Enable.SecondaryMeasurements = (ushort)ttrbase.ExtractU16(this.Data, i); i += 2;// SecondaryMeasurements;
-                    this.Alert_Enable.PrimaryAlerts = (ushort)ttrbase.ExtractU16(this.Data, i); i += 2;// PrimaryAlerts;
-                    this.Alert_Enable.SecondaryAlerts = (ushort)ttrbase.ExtractU16(this.Data, i); i += 2;// SecondaryAlerts;
+                    this.Measurement_Enable.PrimaryMeasurements = ttrbase.ExtractU16(this.Data, i); i += 2;// PrimaryMeasurements;
+                    this.Measurement_Enable.SecondaryMeasurements = ttrbase.ExtractU16(this.Data, i); i += 2;// SecondaryMeasurements;
+                    this.Alert_Enable.PrimaryAlerts = ttrbase.ExtractU16(this.Data, i); i += 2;// PrimaryAlerts;
+                    this.Alert_Enable.SecondaryAlerts = ttrbase.ExtractU16(this.Data, i); i += 2;// SecondaryAlerts;
                     // The raw byte is cast to the enum without a range check, so values other than
                     // 0 and 1 give an AxisCoupling with no name.
                     this.XAS_Set_Coupling = (DeviceConfig.AxisCoupling)Data[i]; i++;// (short)XAS_Set_Coupling;
@@ -88,7 +88,7 @@ namespace Dormelia
                     this.XAS_Alert_Min = ttrbase.ExtractS16(this.Data, i) / 1000.0; i += 2;// (short)XAS_Alert_Min;
                     this.XAS_Alert_Average_Max = ttrbase.ExtractS16(this.Data, i) / 1000.0; i += 2;// (short)XAS_Alert_Average_Max;
                     this.XAS_Alert_Average_Min = ttrbase.ExtractS16(this.Data, i) / 1000.0; i += 2;// (short)XAS_Alert_Average_Min;
-                    this.XAS_Alert_TC_Count = (ushort)ttrbase.ExtractU16(this.Data, i); i += 2;// (short)XAS_Alert_TC_Count;
+                    this.XAS_Alert_TC_Count = ttrbase.ExtractU16(this.Data, i); i += 2;// (short)XAS_Alert_TC_Count;
                     this.YAS_Set_Coupling = (DeviceConfig.AxisCoupling)Data[i]; i++;// (short)YAS_Set_Coupling;
                     this.YAS_Set_Rate = (Data[i] / 1000.0) * 100.0; i++;// (short)YAS_Set_Rate;
                     this.YAS_Set_Abs_Enable = ttrbase.ExtractBoolU8(this.Data, i); i++;// (short)YAS_Set_Abs_Enable;
@@ -99,7 +99,7 @@ namespace Dormelia
                     this.YAS_Alert_Min = ttrbase.ExtractS16(this.Data, i) / 1000.0; i += 2;// (short)YAS_Alert_Min;
                     this.YAS_Alert_Average_Max = ttrbase.ExtractS16(this.Data, i) / 1000.0; i += 2;// (short)YAS_Alert_Average_Max;
                     this.YAS_Alert_Average_Min = ttrbase.ExtractS16(this.Data, i) / 1000.0; i += 2;// (short)YAS_Alert_Average_Min;
-                    this.YAS_Alert_TC_Count = (ushort)ttrbase.ExtractU16(this.Data, i); i += 2;// (ushort)YAS_Alert_TC_Count;
+                    this.YAS_Alert_TC_Count = ttrbase.ExtractU16(this.Data, i); i += 2;// (ushort)YAS_Alert_TC_Count;
                     this.ZAS_Set_Coupling = (DeviceConfig.AxisCoupling)Data[i]; i++;// (short)ZAS_Set_Coupling;
                     this.ZAS_Set_Rate = (Data[i] / 1000.0) * 100.0; i++;// (short)ZAS_Set_Rate;
                     this.ZAS_Set_Abs_Enable = ttrbase.ExtractBoolU8(this.Data, i); i++;// (short)ZAS_Set_Abs_Enable;
@@ -110,7 +110,7 @@ namespace Dormelia
                     this.ZAS_Alert_Min = ttrbase.ExtractS16(this.Data, i) / 1000.0; i += 2;// (short)ZAS_Alert_Min;
                     this.ZAS_Alert_Average_Max = ttrbase.ExtractS16(this.Data, i) / 1000.0; i += 2;// (short)ZAS_Alert_Average_Max;
                     this.ZAS_Alert_Average_Min = ttrbase.ExtractS16(this.Data, i) / 1000.0; i += 2;// (short)ZAS_Alert_Average_Min;
-                    this.ZAS_Alert_TC_Count = (ushort)ttrbase.ExtractU16(this.Data, i); i += 2;// (ushort)ZAS_Alert_TC_Count;
+                    this.ZAS_Alert_TC_Count = ttrbase.ExtractU16(this.Data, i); i += 2;// (ushort)ZAS_Alert_TC_Count;
                     // VM baseline and alert levels are unsigned thousandths, unlike the signed
                     // per-axis thresholds.
                     this.VM_Set_Baseline = (ttrbase.ExtractU16(this.Data, i)) / 1000.0; i += 2;// VM_Set_Baseline;
